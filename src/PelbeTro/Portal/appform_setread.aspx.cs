@@ -1,0 +1,18 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace Portal.Portal
+{
+    public class appform_setread : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            if (Request.QueryString["id"] != null)
+            {
+                DBHelper.Instance.ExeNonquery(" update Portal_page_audit_log set isread=1 where id=" + int.Parse(Request.QueryString["id"]));
+            }
+        }
+    }
+}

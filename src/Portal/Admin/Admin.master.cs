@@ -1,0 +1,17 @@
+using System.Web;
+using System.Web.UI;
+using Vote;
+
+public  class AdminAdminPage : System.Web.UI.MasterPage
+{
+    public AdminAdminPage()
+    {
+        if (PortalHelper.isadmin)
+        {
+            HttpContext.Current.Response.Redirect("../accessdeny.aspx");
+        }
+    }
+
+
+
+ }
