@@ -10,7 +10,7 @@ using System.Net;
 
 namespace Portal.Models
 {
-    public class ManageTypeForm
+    public class ManageTypeForm : Portals.Models.ManageForm.IManageTypeForm
     {
         private const string TOKEN= "<TYPEFORM_API_TOKEN>";
         private string MY_SYS_MAIL;
@@ -280,6 +280,17 @@ namespace Portal.Models
             }
         }
 
+        public bool ReSend(int id, bool isWrapUp)
+        {
+            var participate = _ParticipateMeetingunitOfWork.DoWork.Find(id);
+            var meeting = _unitOfWork.DoWork.Find(participate.MeetingId);
+            new ManageMail().Send(meeting, new List<Participate> { participate.Participate });
+            return true;
+        }
+
+        public void Dispose()
+        {
+        }
     }
     public class Permission : Microsoft.AspNet.Identity.EntityFramework.IdentityRole
     {

@@ -126,7 +126,6 @@ namespace Portal.Controllers
             });
 
 
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             using (ExcelPackage package = new ExcelPackage())
             {
                 BuildGenericExcel(package, executionData, "Meeting");
@@ -171,7 +170,7 @@ namespace Portal.Controllers
                     }
                     dataTable.Rows.Add(obj);
                 }
-                worksheet.Cells[2, 1].LoadFromDataTable(dataTable);
+                worksheet.Cells[2, 1].LoadFromDataTable(dataTable, false);
             }
 
             else

@@ -509,7 +509,6 @@ namespace Portal.Controllers
 
             }).ToList();
 
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             using (ExcelPackage package = new ExcelPackage())
                 {
@@ -581,7 +580,6 @@ namespace Portal.Controllers
                     SoberRating = c.MeetingScore
                 }).OrderByDescending(c => c.Submission_Date).ToList();
 
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
 
             using (ExcelPackage package = new ExcelPackage())
                 {
@@ -631,7 +629,7 @@ namespace Portal.Controllers
                             dt.Rows.Add(values);
                             }
 
-                        ss.Cells[2, 1].LoadFromDataTable(dt);
+                        ss.Cells[2, 1].LoadFromDataTable(dt, false);
 
                         }
                     else

@@ -1,0 +1,8 @@
+using System.Web.Mvc;
+
+namespace Portal.Controllers
+{
+    public class BaseController : Controller
+    {
+    }
+}

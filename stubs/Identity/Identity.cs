@@ -1,0 +1,124 @@
+// Stand-in for ASP.NET Identity 2 (Microsoft.AspNet.Identity.Core, .EntityFramework and .Owin), which is not served here.
+// Only the members the site calls: the user, role and user-role entities the site derives from, a store over the
+// site's own DbContext, and a user manager that finds users and builds their claims identity.
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Security.Claims;
+using System.Threading.Tasks;
+using Microsoft.AspNet.Identity.EntityFramework;
+
+namespace Microsoft.AspNet.Identity.EntityFramework
+{
+    public class IdentityUser
+    {
+        public virtual string Id { get; set; }
+        public virtual string UserName { get; set; }
+        public virtual string PasswordHash { get; set; }
+        public virtual string Email { get; set; }
+        public virtual string SecurityStamp { get; set; }
+        public virtual bool TwoFactorEnabled { get; set; }
+    }
+
+    public class IdentityRole
+    {
+        public IdentityRole() { Id = Guid.NewGuid().ToString(); }
+        public IdentityRole(string name) : this() { Name = name; }
+        public string Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class IdentityUserRole
+    {
+        public virtual string UserId { get; set; }
+        public virtual string RoleId { get; set; }
+    }
+
+    public class IdentityUserLogin { }
+
+    public class IdentityUserClaim { }
+
+    /// <summary>The users of a DbContext whose model holds IdentityUser, IdentityRole and IdentityUserRole.</summary>
+    public class UserStore<TUser> : IUserStore<TUser> where TUser : IdentityUser
+    {
+        public UserStore(DbContext context) { Context = context; }
+
+        public DbContext Context { get; private set; }
+
+        public TUser FindById(string userId)
+        {
+            return Context.Set<TUser>().Find(userId);
+        }
+
+        public TUser FindByName(string userName)
+        {
+            return Context.Set<TUser>().FirstOrDefault(u => u.UserName == userName);
+        }
+
+        public IList<string> GetRoles(TUser user)
+        {
+            return Context.Set<IdentityUserRole>().Where(r => r.UserId == user.Id)
+                .Join(Context.Set<IdentityRole>(), r => r.RoleId, p => p.Id, (r, p) => p.Name).Distinct().ToList();
+        }
+    }
+}
+
+namespace Microsoft.AspNet.Identity
+{
+    public interface IUserStore<TUser> where TUser : IdentityUser
+    {
+        TUser FindById(string userId);
+        TUser FindByName(string userName);
+        IList<string> GetRoles(TUser user);
+    }
+
+    public static class DefaultAuthenticationTypes
+    {
+        public const string ApplicationCookie = "ApplicationCookie";
+    }
+
+    public class IdentityResult
+    {
+        public IdentityResult(IEnumerable<string> errors)
+        {
+            Errors = errors.ToList();
+            Succeeded = !Errors.Any();
+        }
+
+        public bool Succeeded { get; private set; }
+        public IEnumerable<string> Errors { get; private set; }
+        public static IdentityResult Success { get { return new IdentityResult(new string[0]); } }
+        public static IdentityResult Failed(params string[] errors) { return new IdentityResult(errors); }
+    }
+
+    public class UserManager<TUser> where TUser : IdentityUser
+    {
+        public UserManager(IUserStore<TUser> store) { Store = store; }
+
+        public IUserStore<TUser> Store { get; private set; }
+
+        public TUser FindById(string userId)
+        {
+            return Store.FindById(userId);
+        }
+
+        /// <summary>The user's id, name and security stamp, and a role claim for each of the user's roles.</summary>
+        public Task<ClaimsIdentity> CreateIdentityAsync(TUser user, string authenticationType)
+        {
+            var identity = new ClaimsIdentity(authenticationType, ClaimTypes.Name, ClaimTypes.Role);
+            identity.AddClaim(new Claim(ClaimTypes.NameIdentifier, user.Id));
+            identity.AddClaim(new Claim(ClaimTypes.Name, user.UserName));
+            if (user.SecurityStamp != null)
+                identity.AddClaim(new Claim("AspNet.Identity.SecurityStamp", user.SecurityStamp));
+            foreach (var role in Store.GetRoles(user))
+                identity.AddClaim(new Claim(ClaimTypes.Role, role));
+            return Task.FromResult(identity);
+        }
+    }
+}
+
+namespace Microsoft.AspNet.Identity.Owin
+{
+    public enum SignInStatus { Success, LockedOut, RequiresVerification, Failure }
+}
