@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 trap './start.sh stop' EXIT
 dotnet build tests/Portal.Tests.csproj -nologo -v q
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
-mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Portal.Tests.dll -noappdomain | tee .run/tests.log
+mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Portal.Tests.dll | tee .run/tests.log
 summary=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' .run/tests.log | tail -1)
 total=$(echo "$summary" | sed 's/Total: \([0-9]*\).*/\1/')
 failed=$(echo "$summary" | sed 's/.*Failed: \([0-9]*\).*/\1/')

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Security.Claims;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Microsoft.AspNet.Identity.EntityFramework;
 
@@ -92,6 +93,38 @@ namespace Microsoft.AspNet.Identity
         public static IdentityResult Failed(params string[] errors) { return new IdentityResult(errors); }
     }
 
+    public enum PasswordVerificationResult { Failed, Success }
+
+    /// <summary>
+    /// Identity 2's password hash: base64 of a 0x00 marker, a 16-byte salt and the 32-byte PBKDF2 (HMAC-SHA1, 1000 rounds) of the password.
+    /// </summary>
+    public class PasswordHasher
+    {
+        public string HashPassword(string password)
+        {
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, 16, 1000))
+            {
+                var hash = new byte[49];
+                Buffer.BlockCopy(pbkdf2.Salt, 0, hash, 1, 16);
+                Buffer.BlockCopy(pbkdf2.GetBytes(32), 0, hash, 17, 32);
+                return Convert.ToBase64String(hash);
+            }
+        }
+
+        public PasswordVerificationResult VerifyHashedPassword(string hashedPassword, string providedPassword)
+        {
+            byte[] hash;
+            try { hash = Convert.FromBase64String(hashedPassword ?? ""); }
+            catch (FormatException) { return PasswordVerificationResult.Failed; }
+            if (hash.Length != 49 || hash[0] != 0 || providedPassword == null)
+                return PasswordVerificationResult.Failed;
+            var salt = new byte[16];
+            Buffer.BlockCopy(hash, 1, salt, 0, 16);
+            using (var pbkdf2 = new Rfc2898DeriveBytes(providedPassword, salt, 1000))
+                return pbkdf2.GetBytes(32).SequenceEqual(hash.Skip(17)) ? PasswordVerificationResult.Success : PasswordVerificationResult.Failed;
+        }
+    }
+
     public class UserManager<TUser> where TUser : IdentityUser
     {
         public UserManager(IUserStore<TUser> store) { Store = store; }
@@ -101,6 +134,13 @@ namespace Microsoft.AspNet.Identity
         public TUser FindById(string userId)
         {
             return Store.FindById(userId);
+        }
+
+        /// <summary>The user of that name whose stored password hash matches the password, else null.</summary>
+        public TUser Find(string userName, string password)
+        {
+            var user = Store.FindByName(userName);
+            return user != null && new PasswordHasher().VerifyHashedPassword(user.PasswordHash, password) == PasswordVerificationResult.Success ? user : null;
         }
 
         /// <summary>The user's id, name and security stamp, and a role claim for each of the user's roles.</summary>

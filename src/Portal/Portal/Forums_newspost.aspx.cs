@@ -10,7 +10,7 @@ namespace Zalvatro.Web.Portal
     using System.Web.UI.HtmlControls;
 
     using SiteUtils;
-    using Forums.Controls;
+    //using Forums.Controls;
     using global::Portal.BLL;
 
     public class Forums_newspost : Basepage

@@ -9,7 +9,7 @@ using System.Data.SqlClient;
 
 namespace Portal.Modules
 {
-    public partial class PageHtml : Portal.BLL.ModuleControl
+    public partial class PageHtml : BLL.ModuleControl
     {
         protected void Page_Load(object sender, EventArgs e)
         {

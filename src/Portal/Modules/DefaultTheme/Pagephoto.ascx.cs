@@ -9,7 +9,7 @@ using System.Web.UI.HtmlControls;
 
 namespace Portal.Modules
 {
-    public partial class Pagephoto : Portal.BLL.ModuleControl
+    public partial class Pagephoto : BLL.ModuleControl
     {
         private int uid = 0;
         public int module = 0;

@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using DAL;
+using Models;
+using Portal.Models;
+using Xunit;
+
+namespace Portal.Tests
+{
+    public class DatabaseTests
+    {
+        [Fact]
+        public void OpenRatesAreTheSharesOfParticipantsWhoseMailWasClickedOrOpened()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            int meeting = Db.Insert("insert into Meeting (Subject) values (@p0)", tag);
+            for (int i = 0; i < 4; i++)
+            {
+                int participate = Db.Insert("insert into Participate (Name, Email) values (@p0, @p1)", "P" + i, tag + i + "@example.com");
+                Db.Insert("insert into MeetingUsers (MeetingId, ParticipateId, SGMessageID, SGFinalReportMessageID) values (@p0, @p1, @p2, @p3)",
+                    meeting, participate, "wrap" + tag + i, "report" + tag + i);
+            }
+            // wrap-up: two of four clicked (one of them twice); report: one of four opened, one only delivered
+            Db.Insert("insert into SendGridMessages (XMESSAGEID, eventName) values (@p0, 'CLICK')", "wrap" + tag + 0);
+            Db.Insert("insert into SendGridMessages (XMESSAGEID, eventName) values (@p0, 'CLICK')", "wrap" + tag + 0);
+            Db.Insert("insert into SendGridMessages (XMESSAGEID, eventName) values (@p0, 'CLICK')", "wrap" + tag + 1);
+            Db.Insert("insert into SendGridMessages (XMESSAGEID, eventName) values (@p0, 'OPEN')", "report" + tag + 2);
+            Db.Insert("insert into SendGridMessages (XMESSAGEID, eventName) values (@p0, 'DELIVERED')", "report" + tag + 3);
+
+            Assert.Equal(50.0m, ManageReports.StretchMeetingWrapUPOpenRate(meeting));
+            // 1/4 is rounded to one decimal (0.3) before it is multiplied by 100, as the query is written
+            Assert.Equal(30.0m, ManageReports.StretchMeetingReportOpenRate(meeting));
+        }
+
+        [Fact]
+        public void UnitOfWorkAddsReadsEditsAndDeletes()
+        {
+            var email = Guid.NewGuid().ToString("N") + "@example.com";
+            var unit = new UnitOfWork<Participate>(new Entity("Entity"), "");
+            var participate = new Participate { Name = "Ann", Email = email };
+            unit.DoWork.Add(participate);
+            Assert.True(unit.SaveResult().Succeeded);
+            Assert.True(participate.Id > 0);
+
+            var again = new UnitOfWork<Participate>(new Entity("Entity"), "");
+            var read = again.DoWork.FirstOrDefault(c => c.Email == email);
+            Assert.Equal("Ann", read.Name);
+            read.Name = "Anna";
+            again.DoWork.Edit(read);
+            Assert.True(again.SaveResult().Succeeded);
+            Assert.Equal("Anna", Db.Scalar("select Name from Participate where Id = @p0", participate.Id));
+
+            again.DoWork.DeleteRange(again.DoWork.List(c => c.Email == email).ToList());
+            Assert.True(again.SaveResult().Succeeded);
+            Assert.False(new UnitOfWork<Participate>(new Entity("Entity"), "").DoWork.IsExist(c => c.Email == email));
+        }
+    }
+}
