@@ -1,18 +1,81 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
+using Microsoft.AspNet.Identity;
+using Xunit;
 
 namespace Portal.Tests
 {
     /// <summary>
-    /// The started site (../start.sh), at $PORTAL_URL or http://127.0.0.1:8080/.
+    /// The started site (../start.sh), at $PORTAL_URL or http://127.0.0.1:8080/, seen by one browser with its cookies.
     /// </summary>
-    public static class Site
+    public class Site : IDisposable
     {
         public static readonly Uri Root = new Uri(Environment.GetEnvironmentVariable("PORTAL_URL") ?? "http://127.0.0.1:8080/");
+
+        private readonly HttpClient client;
+
+        public Site()
+        {
+            client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false }) { BaseAddress = Root };
+        }
 
         public static HttpClient Client()
         {
             return new HttpClient { BaseAddress = Root };
+        }
+
+        public HttpResponseMessage Get(string url)
+        {
+            return client.GetAsync(url).Result;
+        }
+
+        public string Page(string url)
+        {
+            var response = Get(url);
+            Assert.True(response.IsSuccessStatusCode, url + ": " + response.StatusCode);
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>Posts the fields to url, with the anti-forgery token of the form page (by default url itself).</summary>
+        public HttpResponseMessage Post(string url, IEnumerable<KeyValuePair<string, string>> fields, string formPage = null)
+        {
+            var token = Regex.Match(Page(formPage ?? url), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+            var all = new[] { new KeyValuePair<string, string>("__RequestVerificationToken", token) }.Concat(fields);
+            return client.PostAsync(url, new FormUrlEncodedContent(all)).Result;
+        }
+
+        public HttpResponseMessage SignIn(string userName, string password)
+        {
+            return Post("Account/Login", Fields("UserName", userName, "Password", password));
+        }
+
+        public static List<KeyValuePair<string, string>> Fields(params string[] namesAndValues)
+        {
+            var fields = new List<KeyValuePair<string, string>>();
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+                fields.Add(new KeyValuePair<string, string>(namesAndValues[i], namesAndValues[i + 1]));
+            return fields;
+        }
+
+        /// <summary>Puts a back-office user in (active or not) with the named permissions, and gives back the user name.</summary>
+        public static string NewUser(string password, bool active, params string[] permissions)
+        {
+            var id = Guid.NewGuid().ToString();
+            var name = "u" + id.Substring(0, 8);
+            Db.Scalar("insert into Users (Id, Email, PasswordHash, UserName, FirstName, LastName, IsActive, Discriminator) values (@p0, @p1, @p2, @p3, 'First', 'Last', @p4, 'User')",
+                id, name + "@example.com", new PasswordHasher().HashPassword(password), name, active);
+            foreach (var permission in permissions)
+                Db.Scalar("insert into UserPermissions (UserId, RoleId, PermissionId, ParentRoleId, Discriminator) select @p0, Id, Id, 0, 'UserPermission' from Permissions where Name = @p1", id, permission);
+            return name;
+        }
+
+        public void Dispose()
+        {
+            client.Dispose();
         }
     }
 }

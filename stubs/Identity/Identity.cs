@@ -143,12 +143,13 @@ namespace Microsoft.AspNet.Identity
             return user != null && new PasswordHasher().VerifyHashedPassword(user.PasswordHash, password) == PasswordVerificationResult.Success ? user : null;
         }
 
-        /// <summary>The user's id, name and security stamp, and a role claim for each of the user's roles.</summary>
+        /// <summary>The user's id, name, identity provider and security stamp, and a role claim for each of the user's roles.</summary>
         public Task<ClaimsIdentity> CreateIdentityAsync(TUser user, string authenticationType)
         {
             var identity = new ClaimsIdentity(authenticationType, ClaimTypes.Name, ClaimTypes.Role);
             identity.AddClaim(new Claim(ClaimTypes.NameIdentifier, user.Id));
             identity.AddClaim(new Claim(ClaimTypes.Name, user.UserName));
+            identity.AddClaim(new Claim("http://schemas.microsoft.com/accesscontrolservice/2010/07/claims/identityprovider", "ASP.NET Identity"));
             if (user.SecurityStamp != null)
                 identity.AddClaim(new Claim("AspNet.Identity.SecurityStamp", user.SecurityStamp));
             foreach (var role in Store.GetRoles(user))

@@ -11,7 +11,10 @@ namespace Portal.Controllers
         protected override void HandleUnauthorizedRequest(AuthorizationContext filterContext)
         {
             if (filterContext.HttpContext.Request.IsAuthenticated)
-                filterContext.Result = new HttpStatusCodeResult(403, "Access denied");
+            {
+                filterContext.HttpContext.Response.StatusCode = 403;
+                filterContext.Result = new ViewResult { ViewName = "AccessDenied" };
+            }
             else
                 base.HandleUnauthorizedRequest(filterContext);
         }
