@@ -48,6 +48,23 @@ namespace Portal.Tests
             return client.PostAsync(url, new FormUrlEncodedContent(all)).Result;
         }
 
+        /// <summary>
+        /// Posts a WebForms page back: its hidden fields (__VIEWSTATE, __EVENTVALIDATION, ...) as the page gave them,
+        /// then the fields (a button's name and value among them), like a browser pressing that button.
+        /// </summary>
+        public HttpResponseMessage PostBack(string url, IEnumerable<KeyValuePair<string, string>> fields)
+        {
+            var hidden = Regex.Matches(Page(url), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+                .Cast<Match>().Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
+            return client.PostAsync(url, new FormUrlEncodedContent(hidden.Concat(fields))).Result;
+        }
+
+        /// <summary>Signs in to the portal (login.aspx) as a users_users user.</summary>
+        public HttpResponseMessage PortalSignIn(string userName, string password, string returnUrl = "")
+        {
+            return PostBack("login.aspx?ReturnUrl=" + WebUtility.UrlEncode(returnUrl), Fields("txt_username", userName, "txt_password", password, "btn_login", "登录"));
+        }
+
         public HttpResponseMessage SignIn(string userName, string password)
         {
             return Post("Account/Login", Fields("UserName", userName, "Password", password));
