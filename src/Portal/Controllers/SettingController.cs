@@ -38,7 +38,7 @@ namespace Portal.Controllers
             foreach (var setting in settings)
             {
                 var settingdb = _unitOfWork.DoWork.FirstOrDefault(c => c.Name == setting.Name);
-                var value = Request.Form[setting.Name];
+                settingdb.Value = Request.Form[setting.Name];
                 _unitOfWork.DoWork.Edit(settingdb);
                 var result = _unitOfWork.SaveResult();
 
