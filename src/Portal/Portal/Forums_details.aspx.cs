@@ -123,7 +123,7 @@ R.replyuid=users_users.uid
             }
 
             Helper.PagedList(cp1, rpt_reply, ds.Tables[1].DefaultView);
-            cp2 = this.cp1;
+            cp2.DataSource = this.cp1.DataSource;
 
         }
 
@@ -151,7 +151,7 @@ R.replyuid=users_users.uid
                 if (myid == int.Parse(drv["replyuid"].ToString()) || isboard)
                 {
                     lbl_op.Text = " <a href='Forums_Reply.aspx?smallid=" + smallid + "&replyid=" + drv["replyid"] + "&id=" + id + "' >编辑</a> &nbsp;&nbsp;";
-                    lbl_op.Text += " <a href='Forums_op.aspx?op=delreply&id=" + drv["replyid"] + "' target=_blank >删除</a> &nbsp;&nbsp;";
+                    lbl_op.Text += " <a href='Forums_op.aspx?op=delreply&smallid=" + smallid + "&id=" + drv["replyid"] + "' target=_blank >删除</a> &nbsp;&nbsp;";
                 }
             }
         }

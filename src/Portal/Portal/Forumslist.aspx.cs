@@ -33,7 +33,7 @@ namespace Zalvatro.Web.Portal
 
             if (pagesec.MayReadForum == false)
             {
-                Helper.Result(this, "无权访问", "forums.aspx");
+                Helper.Result(this, "无权访问", "forums.aspx"); return;
             }
             isboard = pagesec.IsBoard;
             if (!Page.IsPostBack)
