@@ -50,13 +50,14 @@ namespace Portal.Tests
 
         /// <summary>
         /// Posts a WebForms page back: its hidden fields (__VIEWSTATE, __EVENTVALIDATION, ...) as the page gave them,
-        /// then the fields (a button's name and value among them), like a browser pressing that button.
+        /// then the fields (a button's name and value among them, or __EVENTTARGET for a link button), like a browser pressing that button.
+        /// page: the page as a post back gave it (by default url is got first).
         /// </summary>
-        public HttpResponseMessage PostBack(string url, IEnumerable<KeyValuePair<string, string>> fields)
+        public HttpResponseMessage PostBack(string url, IEnumerable<KeyValuePair<string, string>> fields, string page = null)
         {
-            var hidden = Regex.Matches(Page(url), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+            var hidden = Regex.Matches(page ?? Page(url), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
                 .Cast<Match>().Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
-            return client.PostAsync(url, new FormUrlEncodedContent(hidden.Concat(fields))).Result;
+            return client.PostAsync(url, new FormUrlEncodedContent(hidden.Where(h => fields.All(f => f.Key != h.Key)).Concat(fields))).Result;
         }
 
         /// <summary>Signs in to the portal (login.aspx) as a users_users user.</summary>

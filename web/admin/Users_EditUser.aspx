@@ -1,0 +1,23 @@
+<%@ Page Language="C#" MasterPageFile="Admin.master" Inherits="Vote.Admin.Users_EditUser" %>
+<asp:Content ContentPlaceHolderID="main" runat="server">
+    <script>function ResetImg(s, b) { document.getElementById('img_small').src = '../' + s; }</script>
+    <table>
+        <tr><td>登录名</td><td><asp:TextBox ID="username" runat="server" /><asp:RequiredFieldValidator ID="RequiredFieldValidator2" runat="server" ControlToValidate="username" Text="*" /></td></tr>
+        <tr><td>密码</td><td><asp:TextBox ID="password" runat="server" TextMode="Password" /></td></tr>
+        <tr><td>显示名</td><td><asp:TextBox ID="txt_displayname" runat="server" /></td></tr>
+        <tr><td>性别</td><td><asp:DropDownList ID="ddl_sex" runat="server"><asp:ListItem>男</asp:ListItem><asp:ListItem>女</asp:ListItem></asp:DropDownList></td></tr>
+        <tr><td>部门</td><td><asp:TextBox ID="txt_department" runat="server" /> <asp:Literal ID="lt_dept" runat="server" /></td></tr>
+        <tr><td>职务</td><td><asp:TextBox ID="txt_title" runat="server" /></td></tr>
+        <tr><td>工号</td><td><asp:TextBox ID="txt_staffcode" runat="server" /></td></tr>
+        <tr><td>邮件</td><td><asp:TextBox ID="email" runat="server" /></td></tr>
+        <tr><td>电话</td><td><asp:TextBox ID="tel" runat="server" /></td></tr>
+        <tr><td>传真</td><td><asp:TextBox ID="fax" runat="server" /></td></tr>
+        <tr><td>办公室</td><td><asp:TextBox ID="office" runat="server" /></td></tr>
+        <tr><td>头像</td><td><asp:TextBox ID="image_small" runat="server" /> <img id="img_small" alt="" /><asp:TextBox ID="image_big" runat="server" Visible="false" /></td></tr>
+        <tr><td>简介</td><td><asp:TextBox ID="txt_intro" runat="server" TextMode="MultiLine" /></td></tr>
+        <tr><td></td><td><asp:CheckBox ID="cb_issec" runat="server" Text="秘书" /> <asp:CheckBox ID="cb_ismgr" runat="server" Text="经理" /> <asp:CheckBox ID="cb_isstaff" runat="server" Text="员工" /></td></tr>
+    </table>
+    <asp:Button ID="add" runat="server" Text="添加" OnClick="add_Click" />
+    <asp:Button ID="update" runat="server" Text="更新" OnClick="update_Click" />
+    <asp:Button ID="del" runat="server" Text="删除" OnClick="del_Click" CausesValidation="false" OnClientClick="return confirm('删除此用户？');" />
+</asp:Content>
