@@ -73,7 +73,7 @@ namespace Portal.Portal
             string sql_next = "  select id,treeid, filename from portal_pageimage where id in (select min(id) from portal_pageimage where id>" + itemid +
                                " and   isdelete=0 and treeid=" + treeid + ")";
 
-            return DBHelper.Instance.ExeDataSet(sql_next + sql_pre);
+            return DBHelper.Instance.ExeDataSet(sql_pre + sql_next);
         }
     }
 }

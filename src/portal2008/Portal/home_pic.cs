@@ -39,11 +39,11 @@ namespace Portal.Portal
             }
             string sql = " select top " + count + " id,treeid,mid,titleimg,title  from portal_pageform where treeid=" + treeid + " and isdelete=0 order by id desc ";
 
-            DataSet ds_list = Cache[cachekey] as DataSet;
+            DataSet ds_list = Cache[cachekey + sql] as DataSet;
             if (ds_list == null)
             {
                 ds_list = DBHelper.Instance.ExeDataSet(sql);
-                Cache.Insert(cachekey, ds_list, null, DateTime.Now.AddMinutes(5), System.Web.Caching.Cache.NoSlidingExpiration);
+                Cache.Insert(cachekey + sql, ds_list, null, DateTime.Now.AddMinutes(5), System.Web.Caching.Cache.NoSlidingExpiration);
             }
 
             rpt_lists.DataSource = ds_list;

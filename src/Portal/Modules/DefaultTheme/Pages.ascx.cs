@@ -58,7 +58,7 @@ namespace Zalvatro.Web.Modules
                 {
                     int tabidValue;
                     int.TryParse(_tabid, out tabidValue);
-                    string query = "select top 1 id from portal_pages where tabid=" + tabidValue + " order by orderid asc, id asc  ";
+                    string query = "select top 1 id from portal_pages where tabid=" + TabId + " order by orderid asc, id asc  ";
                     try
                     {
                         treeid = int.Parse(DBHelper.Instance.ExeScalar(query).ToString());
@@ -184,6 +184,28 @@ namespace Zalvatro.Web.Modules
                     global::Portal.Modules.Pageform pageform = this.Page.LoadControl(mpath) as global::Portal.Modules.Pageform;
                     pageform.InitData(ModuleId, treeid.ToString(), _mayWriteTree);
                     ph_conctolhold.Controls.Add(pageform);
+                }
+                if (types == "pagephoto")
+                {
+                    mpath = "~/modules/" + this.Page.Theme + "/Pagephoto.ascx";
+                    if (!File.Exists(Server.MapPath(mpath)))
+                    {
+                        mpath = "~/modules/default/Pagephoto.ascx";
+                    }
+                    global::Portal.Modules.Pagephoto pagephoto = this.Page.LoadControl(mpath) as global::Portal.Modules.Pagephoto;
+                    pagephoto.InitData(ModuleId, treeid.ToString(), _mayWriteTree);
+                    ph_conctolhold.Controls.Add(pagephoto);
+                }
+                if (types == "pagevote")
+                {
+                    mpath = "~/modules/" + this.Page.Theme + "/Pagevote.ascx";
+                    if (!File.Exists(Server.MapPath(mpath)))
+                    {
+                        mpath = "~/modules/default/Pagevote.ascx";
+                    }
+                    global::Portal.Modules.Pagevote pagevote = this.Page.LoadControl(mpath) as global::Portal.Modules.Pagevote;
+                    pagevote.InitData(ModuleId, treeid.ToString(), _mayWriteTree);
+                    ph_conctolhold.Controls.Add(pagevote);
                 }
 
               
