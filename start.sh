@@ -79,6 +79,9 @@ http {
     server {
         listen 127.0.0.1:$PORT;
         root $ROOT/web;
+        location ~* ^/app_data/ {
+            return 404;
+        }
         location / {
             fastcgi_pass 127.0.0.1:$FASTCGI_PORT;
             include /etc/nginx/fastcgi_params;

@@ -142,10 +142,15 @@ namespace Portal.Tests
             int page = Page(0, "pages");
             using (var admin = As("a", "Administrators"))
             {
+                int sibling = Page(0, "pagedoc");
+                Assert.Contains("pagedoc" + name, Tree(admin, page));
+                Db.Scalar("update portal_pages set pagename = @p0 where id = @p1", "renamed" + name, sibling);
+                Assert.DoesNotContain("renamed" + name, Tree(admin, page)); // the tab's tree is cached (Helper.GetCache)
                 var saved = admin.PostBack("portal/moduleblocksetting.aspx?mid=" + tree + "&tabid=" + tab,
                     Site.Fields("modulename", "新" + name, "width", "300", "height", "200", "cssclass", "c", "showhand", "on", "css", "a{}", "Button1", "保存"));
                 Assert.EndsWith("default.aspx", saved.Headers.Location.ToString());
                 Assert.Equal(1, Db.Scalar("select count(*) from portal_modules where moduleid = @p0 and modulename = @p1 and width = 300 and showhand = 1 and css = 'a{}'", tree, "新" + name));
+                Assert.Contains("renamed" + name, Tree(admin, page)); // saving refreshed the cache
 
                 string url = "portal/InheritSet.aspx?tabid=" + page + "&roletype=read";
                 Assert.Contains("checked", admin.Page(url));
