@@ -13,7 +13,7 @@ namespace Portal.Tests
         public void OpenRatesAreTheSharesOfParticipantsWhoseMailWasClickedOrOpened()
         {
             var tag = Guid.NewGuid().ToString("N");
-            int meeting = Db.Insert("insert into Meeting (Subject) values (@p0)", tag);
+            int meeting = Db.Meeting("Subject", tag);
             for (int i = 0; i < 4; i++)
             {
                 int participate = Db.Insert("insert into Participate (Name, Email) values (@p0, @p1)", "P" + i, tag + i + "@example.com");

@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Linq;
 using System.Data.SqlClient;
 
 namespace Portal.Tests
@@ -24,6 +25,18 @@ namespace Portal.Tests
         public static int Insert(string sql, params object[] args)
         {
             return System.Convert.ToInt32(Scalar(sql + "; select scope_identity()", args));
+        }
+
+        /// <summary>
+        /// Puts a meeting in with what every meeting has (an organizer, dates, a type: the exports read them), plus the
+        /// columns given, and gives back its id.
+        /// </summary>
+        public static int Meeting(string columns, params object[] values)
+        {
+            int organizer = Insert("insert into Participate (Name, Email) values ('Organizer', 'organizer@example.com')");
+            var parameters = values.Select((v, i) => "@p" + (i + 1));
+            return Insert("insert into Meeting (Organizer, StartDate, EndDate, EnddateUTC, MeetingtypeId, " + columns + ") values (@p0, getdate(), getdate(), getdate(), 1, " +
+                string.Join(", ", parameters) + ")", new object[] { organizer }.Concat(values).ToArray());
         }
     }
 }

@@ -75,7 +75,7 @@ namespace Portal.Tests
         {
             using (var site = SignedIn())
             {
-                int id = Db.Insert("insert into Meeting (Subject, finalcamaginId) values ('reset', 1000)");
+                int id = Db.Meeting("Subject, finalcamaginId", "reset", 1000);
                 Assert.Equal("", site.Page("Setting/Reset/" + id));
                 Assert.Equal(DBNull.Value, Db.Scalar("select finalcamaginId from Meeting where Id = @p0", id));
             }
@@ -87,9 +87,9 @@ namespace Portal.Tests
             using (var site = SignedIn())
             {
                 var subject = "M" + Guid.NewGuid().ToString("N");
-                int id = Db.Insert("insert into Meeting (Subject, Status, StartDate, RecurringMeeting, RecurringFrequancy, SurvayLink) values (@p0, 'Sent', '2026-01-02', @p1, 'WEEKLY', 'http://127.0.0.1/s/1')", subject, true);
+                int id = Db.Meeting("Subject, Status, RecurringMeeting, RecurringFrequancy, SurvayLink", subject, "Sent", true, "WEEKLY", "http://127.0.0.1/s/1");
                 var page = site.Page("Setting/ViewPattern/" + id);
-                foreach (var text in new[] { subject, "Sent", "2026", "WEEKLY", "http://127.0.0.1/s/1" })
+                foreach (var text in new[] { subject, "Sent", DateTime.Now.Year.ToString(), "WEEKLY", "http://127.0.0.1/s/1" })
                     Assert.Contains(text, page);
             }
         }

@@ -356,7 +356,6 @@ sealed class Rewriter
                 var last = T[ends[n] - 1];
                 T.Insert(ends[n], Raw(last.Is("desc") ? "nulls last" : "nulls first"));
             }
-            i = k;
         }
     }
 

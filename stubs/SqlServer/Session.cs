@@ -45,9 +45,11 @@ sealed class Session
         {
             var m = io.Read();
             if (m == null) return;
-            if (m.Type == Pkt.Prelogin) { io.Write(Pkt.Reply, PreloginReply()); m = io.Read(); if (m == null) return; }
+            bool mars = false;
+            if (m.Type == Pkt.Prelogin) { mars = PreloginMars(m.Data); io.Write(Pkt.Reply, PreloginReply(mars)); m = io.Read(); if (m == null) return; }
             if (m.Type != Pkt.Login7) return;
             if (!Login(m)) return;
+            io.Mars = mars;                             // the client opens its MARS sessions once logged in
 
             var inbox = new BlockingCollection<Message>();
             var reader = new Thread(() =>
@@ -72,7 +74,7 @@ sealed class Session
                 if (msg.Type == Pkt.Attention)
                 {
                     var a = new Out(); a.Done(Out.TDone, Out.DoneAttn, 0, 0);
-                    io.Write(Pkt.Reply, a.Finish(Out.TDone, Out.DoneAttn));
+                    io.Write(Pkt.Reply, a.Finish(Out.TDone, Out.DoneAttn), msg.Sid);
                     attention = false;
                     continue;
                 }
@@ -85,7 +87,7 @@ sealed class Session
                     var o = new Out(); o.Message(true, 50000, 1, 16, "SQL Server stand-in: " + e.Message, "localhost", 1);
                     reply = o.Finish(Out.TDone, Out.DoneError);
                 }
-                if (!attention) io.Write(Pkt.Reply, reply);   // after an attention the client discards all up to its acknowledgement
+                if (!attention) io.Write(Pkt.Reply, reply, msg.Sid);  // after an attention the client discards all up to its acknowledgement
                 if (pg.FullState != ConnectionState.Open && !Reconnect()) break;
             }
         }
@@ -98,14 +100,22 @@ sealed class Session
         }
     }
 
-    byte[] PreloginReply()
+    /// <summary>Whether the client's PRELOGIN asks for MARS (option 0x04 = 1).</summary>
+    static bool PreloginMars(byte[] d)
+    {
+        for (int p = 0; p + 5 <= d.Length && d[p] != 0xFF; p += 5)
+            if (d[p] == 0x04) { int off = d[p + 1] << 8 | d[p + 2]; return off < d.Length && d[off] == 1; }
+        return false;
+    }
+
+    byte[] PreloginReply(bool mars)
     {
         var opts = new (byte tok, byte[] data)[]
         {
             (0x00, new byte[] { 13, 0, 0x13, 0xA2, 0, 0 }),     // version 13.0.5026
             (0x01, new byte[] { 0x02 }),                          // ENCRYPT_NOT_SUP
             (0x02, new byte[] { 0x00 }),                          // INSTOPT
-            (0x04, new byte[] { 0x00 }),                          // MARS off
+            (0x04, new byte[] { (byte)(mars ? 1 : 0) }),          // MARS as the client asks
         };
         var ms = new MemoryStream();
         int off = opts.Length * 5 + 1;

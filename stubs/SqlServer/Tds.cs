@@ -14,30 +14,72 @@ static class Pkt
 }
 
 /// <summary>One client message (all its packets joined).</summary>
-sealed record Message(byte Type, byte Status, byte[] Data);
+sealed record Message(byte Type, byte Status, byte[] Data, ushort Sid = 0);
 
+/// <summary>
+/// TDS packets of one connection. With MARS (MultipleActiveResultSets=True) each packet after the login travels in an
+/// SMP frame (MS-TDS 2.2.1.2 / MC-SMP): 16 bytes of SMID 0x53, flags (SYN 1, ACK 2, FIN 4, DATA 8), session id,
+/// length, sequence number and window; a message belongs to the session it came on and its reply goes back on it.
+/// </summary>
 sealed class PacketIO
 {
     readonly Stream s;
     public int PacketSize = 4096;
+    public bool Mars;
     byte packetId;
+    readonly Dictionary<ushort, (byte type, byte status, MemoryStream body)> partial = new();
+    readonly Dictionary<ushort, (uint sent, uint received)> smp = new();
     public PacketIO(Stream stream) { s = stream; }
 
     public Message? Read()
     {
         var hdr = new byte[8];
-        var body = new MemoryStream();
-        byte type = 0, status0 = 0; bool first = true;
         while (true)
         {
+            ushort sid = 0;
+            if (Mars && (sid = ReadFrame()) == 0xFFFF) return null;
             if (!ReadExact(hdr, 8)) return null;
             int len = BinaryPrimitives.ReadUInt16BigEndian(hdr.AsSpan(2));
             var buf = new byte[Math.Max(0, len - 8)];
             if (!ReadExact(buf, buf.Length)) return null;
-            if (first) { type = hdr[0]; status0 = hdr[1]; first = false; }
-            body.Write(buf);
-            if ((hdr[1] & 0x01) != 0) return new Message(type, status0, body.ToArray());
+            if (!partial.TryGetValue(sid, out var m)) partial[sid] = m = (hdr[0], hdr[1], new MemoryStream());
+            m.body.Write(buf);
+            if ((hdr[1] & 0x01) != 0) { partial.Remove(sid); return new Message(m.type, m.status, m.body.ToArray(), sid); }
         }
+    }
+
+    /// <summary>Reads SMP frames up to the next DATA frame and gives back its session (0xFFFF at the end of the stream).</summary>
+    ushort ReadFrame()
+    {
+        var h = new byte[16];
+        while (true)
+        {
+            if (!ReadExact(h, 16)) return 0xFFFF;
+            ushort sid = BinaryPrimitives.ReadUInt16LittleEndian(h.AsSpan(2));
+            uint seq = BinaryPrimitives.ReadUInt32LittleEndian(h.AsSpan(8));
+            lock (this)
+            {
+                if ((h[1] & 0x05) != 0) smp[sid] = (0, seq);         // SYN opens the session, FIN ends it
+                if ((h[1] & 0x08) == 0) continue;
+                smp[sid] = (smp.GetValueOrDefault(sid).sent, seq);
+                Frame(s, 0x02, sid, 0);                               // ACK: the client may send 4 more packets
+                s.Flush();
+            }
+            return sid;
+        }
+    }
+
+    void Frame(Stream to, byte flags, ushort sid, int length)
+    {
+        var (sent, received) = smp.GetValueOrDefault(sid);
+        if (flags == 0x08) smp[sid] = (++sent, received);
+        var h = new byte[16];
+        h[0] = 0x53; h[1] = flags;
+        BinaryPrimitives.WriteUInt16LittleEndian(h.AsSpan(2), sid);
+        BinaryPrimitives.WriteUInt32LittleEndian(h.AsSpan(4), (uint)(16 + length));
+        BinaryPrimitives.WriteUInt32LittleEndian(h.AsSpan(8), sent);
+        BinaryPrimitives.WriteUInt32LittleEndian(h.AsSpan(12), received + 4);
+        to.Write(h);
     }
 
     bool ReadExact(byte[] b, int n)
@@ -47,7 +89,7 @@ sealed class PacketIO
         return true;
     }
 
-    public void Write(byte type, byte[] payload)
+    public void Write(byte type, byte[] payload, ushort sid = 0)
     {
         lock (this)
         {
@@ -61,6 +103,7 @@ sealed class PacketIO
                 hdr[0] = type; hdr[1] = (byte)(last ? 1 : 0);
                 BinaryPrimitives.WriteUInt16BigEndian(hdr.AsSpan(2), (ushort)(n + 8));
                 hdr[6] = ++packetId;
+                if (Mars) Frame(buf, 0x08, sid, n + 8);
                 buf.Write(hdr); buf.Write(payload, off, n);
                 off += n;
             } while (off < payload.Length);

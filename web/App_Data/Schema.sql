@@ -139,6 +139,14 @@ CREATE TABLE [dbo].[Logs](
     CONSTRAINT [PK_Logs] PRIMARY KEY CLUSTERED ([Id] ASC)
 );
 
+-- The settings the code reads: the survey mailbox and the SMTP server it sends through (the SMTP stand-in of start.sh),
+-- the Typeform template of a survey (<TITLE>, <CHOICES>), and the reminder and survey time-outs in minutes.
+INSERT INTO [dbo].[Settings] ([Name], [Value]) VALUES
+    (N'EMAIL', N'surveys@mailer.example'), (N'EMAIL_PASSWORD', N'surveys'),
+    (N'SMTP_HOST', N'127.0.0.1'), (N'SMTP_PORT', N'2525'),
+    (N'TYPEFORM_JSON', N'{"title":"<TITLE>","fields":[{"title":"Who made this meeting work?","type":"multiple_choice","properties":{"choices":<CHOICES>}}]}'),
+    (N'REMINDER_TIMEOUT', N'60'), (N'SURVEY_TIMEOUT', N'1440');
+
 -- ==========================================================================================================================
 -- The intranet portal (the WebForms half, src/WebForms and the first commit's pages): users and roles, tabs, modules and
 -- the page tree with its content, forums, news, announcements, jobs, guest messages, photos, application forms and their

@@ -185,7 +185,7 @@ namespace Portal.Models
                 var toEmails = Participates.Select(c => InternetAddress.Parse(c.Email)).ToList();
 
 
-                client.Connect("outlook.office365.com", 587, SecureSocketOptions.Auto);
+                client.Connect(ManageData.GetSettingValue("SMTP_HOST"), int.Parse(ManageData.GetSettingValue("SMTP_PORT")), SecureSocketOptions.Auto);
                 client.Authenticate(this.SYSMAIL, this.PASS);
                 foreach (var toemail in toEmails)
                 {

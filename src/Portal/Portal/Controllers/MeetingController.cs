@@ -483,7 +483,7 @@ namespace Portal.Controllers
                 RecurringFrequancy = c.RecurringFrequancy,
                 RecurringMeeting = c.RecurringMeeting == true ? "Yes" : "No",
                 MeetingType = c.isFewParticpants == true ? "1:1 Meeting" : "Group Meeting",
-                WrapupStatus = string.IsNullOrEmpty(c.formId) || c.formId.ToLower() == "closed" ? "Sent" : "Not Sent",
+                WrapupStatus = string.IsNullOrEmpty(c.formId) || c.formId.ToLower() == "closed" ? "Not Sent" : "Sent",
                 ReportStatus = c.finalcamaginId == 1000 ? "Yes" : "No",
                 OrganizerName = (c.Participate == null) ? "" : c.Participate.Name,
                 ServiceEmail = c.ServiceEmail
