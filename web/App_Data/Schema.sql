@@ -555,3 +555,9 @@ CREATE TABLE portal_mycustom (
     url nvarchar(500) NULL,
     name nvarchar(100) NULL
 );
+
+-- The portal's administrator: admin / P@ssw0rd, as the back office's.
+INSERT INTO users_roles (rolename) VALUES (N'Administrators');
+INSERT INTO users_roles (rolename) VALUES (N'PowerUsers');
+INSERT INTO users_users (username, password, displayname) VALUES (N'admin', '161EBD7D45089B3446EE4E0D86DBCF92', N'管理员');
+INSERT INTO users_usersinroles (uid, rolename) VALUES (1, N'Administrators');
