@@ -100,16 +100,26 @@ namespace Portal.Tests
         }
 
         [Fact]
-        public void DeleteAsksThenRemovesTheRole()
+        public void DeleteAsksThenRemovesTheRoleWithThePermissionsItGave()
         {
             using (var site = Admin())
+            using (var memberSite = new Site())
             {
                 var name = "Role " + Guid.NewGuid().ToString("N");
-                int id = AddRole(site, name);
+                var rolesAdd = (string)Db.Scalar("select Id from Permissions where Name = 'RolesAdd'");
+                int id = AddRole(site, name, rolesAdd);
+                var member = Site.NewUser("pw", true);
+                Db.Scalar("insert into UserRoles (UserId, RoleId) select Id, @p1 from Users where UserName = @p0; " +
+                    "insert into UserPermissions (UserId, RoleId, PermissionId, ParentRoleId, Discriminator) select Id, @p2, @p2, @p1, 'UserPermission' from Users where UserName = @p0", member, id, rolesAdd);
+                memberSite.SignIn(member, "pw");
+                Assert.Equal(HttpStatusCode.OK, memberSite.Get("Auth/Roles/Add").StatusCode);
+
                 Assert.Contains(name, site.Page("Auth/Roles/Delete/" + id));
                 Assert.Equal(HttpStatusCode.Redirect, site.Post("Auth/Roles/Delete/" + id, Site.Fields()).StatusCode);
                 Assert.Null(Db.Scalar("select Id from Roles where Id = @p0", id));
                 Assert.Equal(HttpStatusCode.NotFound, site.Get("Auth/Roles/Delete/" + id).StatusCode);
+                Assert.Equal(0, Db.Scalar("select (select count(*) from RolePermissions where RoleId = @p0) + (select count(*) from UserRoles where RoleId = @p0) + (select count(*) from UserPermissions where ParentRoleId = @p0)", id));
+                Assert.Equal(HttpStatusCode.Forbidden, memberSite.Get("Auth/Roles/Add").StatusCode);
             }
         }
 

@@ -79,15 +79,16 @@ namespace Portal.Tests
             return fields;
         }
 
-        /// <summary>Puts a back-office user in (active or not) with the named permissions, and gives back the user name.</summary>
+        /// <summary>Puts a back-office user in (active or not) with the named permissions of a role of their own, and gives back the user name.</summary>
         public static string NewUser(string password, bool active, params string[] permissions)
         {
             var id = Guid.NewGuid().ToString();
             var name = "u" + id.Substring(0, 8);
             Db.Scalar("insert into Users (Id, Email, PasswordHash, UserName, FirstName, LastName, IsActive, Discriminator) values (@p0, @p1, @p2, @p3, 'First', 'Last', @p4, 'User')",
                 id, name + "@example.com", new PasswordHasher().HashPassword(password), name, active);
+            int role = Db.Insert("insert into Roles (Name) values (@p0)", name);
             foreach (var permission in permissions)
-                Db.Scalar("insert into UserPermissions (UserId, RoleId, PermissionId, ParentRoleId, Discriminator) select @p0, Id, Id, 0, 'UserPermission' from Permissions where Name = @p1", id, permission);
+                Db.Scalar("insert into UserPermissions (UserId, RoleId, PermissionId, ParentRoleId, Discriminator) select @p0, Id, Id, @p2, 'UserPermission' from Permissions where Name = @p1", id, permission, role);
             return name;
         }
 

@@ -66,6 +66,11 @@ CREATE TABLE [dbo].[UserRoles](
     CONSTRAINT [PK_dbo.UserRoles] PRIMARY KEY CLUSTERED ([UserId] ASC, [RoleId] ASC)
 );
 
+-- A role's permissions, its users and the permissions it gave them go with it (the model's required relationships).
+ALTER TABLE [dbo].[RolePermissions] ADD CONSTRAINT [FK_dbo.RolePermissions_dbo.Roles_RoleId] FOREIGN KEY ([RoleId]) REFERENCES [dbo].[Roles] ([Id]) ON DELETE CASCADE;
+ALTER TABLE [dbo].[UserRoles] ADD CONSTRAINT [FK_dbo.UserRoles_dbo.Roles_RoleId] FOREIGN KEY ([RoleId]) REFERENCES [dbo].[Roles] ([Id]) ON DELETE CASCADE;
+ALTER TABLE [dbo].[UserPermissions] ADD CONSTRAINT [FK_dbo.UserPermissions_dbo.Roles_ParentRoleId] FOREIGN KEY ([ParentRoleId]) REFERENCES [dbo].[Roles] ([Id]) ON DELETE CASCADE;
+
 -- Meetings, their participants and answers (Entity).
 CREATE TABLE [dbo].[Participate](
     [Id] [int] IDENTITY(1,1) NOT NULL,
