@@ -185,6 +185,103 @@ namespace Portal.Tests
             }
         }
 
+        private Site Writer()
+        {
+            Db.Scalar("insert into users_roles (rolename) values (@p0); update portal_tabs set writeroles = @p0 where tabid = @p1", name, tab);
+            return As("w", name);
+        }
+
+        [Fact]
+        public void HtmlBlocksAreAddedEditedAndDeletedFromTheTreePage()
+        {
+            int page = Page(0, "pages");
+            using (var writer = Writer())
+            {
+                string add = "portal/PageContents.aspx?mid=" + tree + "&treeid=" + page + "&op=add&tabid=" + tab;
+                Assert.Contains("'/" + add + "'", Tree(writer, page, "&editmode=1"));
+                writer.PostBack(add, Site.Fields("title", "", "contents", "<p>empty</p>", "orderid", "0", "Button1", "保存"));
+                var saved = writer.PostBack(add, Site.Fields("title", "块" + name, "isshowtitle", "on", "contents", "<p>html" + name + "</p>", "orderid", "2", "Button1", "保存"));
+                Assert.EndsWith("default.aspx", saved.Headers.Location.ToString());
+                Assert.Equal(0, Db.Scalar("select count(*) from portal_pagescontents where treeid = @p0 and title = ''", page));
+                int id = Convert.ToInt32(Db.Scalar("select id from portal_pagescontents where moduleid = @p0 and treeid = @p1 and orderid = 2", tree, page));
+                Assert.Matches("块" + name + "</span>[\\s\\S]*<p>html" + name + "</p>", Tree(writer, page));
+
+                string edit = "portal/pagecontents.aspx?id=" + id + "&tabid=" + tab + "&treeid=" + page;
+                Assert.Contains("'/" + edit + "'", Tree(writer, page, "&editmode=1"));
+                Assert.Contains("html" + name, writer.Page(edit));
+                writer.PostBack(edit, Site.Fields("title", "块" + name, "contents", "<p>changed" + name + "</p>", "orderid", "2", "Button1", "保存"));
+                var changed = Tree(writer, page);
+                Assert.Contains("changed" + name, changed);
+                Assert.DoesNotContain("块" + name + "</span>", changed);
+                writer.PostBack(edit, Site.Fields("Button3", "删除"));
+                Assert.DoesNotContain("changed" + name, Tree(writer, page));
+            }
+        }
+
+        [Fact]
+        public void DocumentsAreUploadedAndServedBackByteForByte()
+        {
+            int page = Page(0, "pagedoc");
+            var bytes = new byte[] { 0, 1, 2, 255, 39, 10 };
+            using (var writer = Writer())
+            {
+                string add = "portal/Pagedoc.aspx?mid=" + tree + "&treeid=" + page + "&op=add&tabid=" + tab;
+                Assert.Contains("'/" + add + "'", Tree(writer, page, "&editmode=1"));
+                writer.PostBack(add, Site.Fields("Button1", "上传"));
+                Assert.Equal(0, Db.Scalar("select count(*) from portal_pagedoc where treeid = @p0", page));
+                Assert.EndsWith("default.aspx", writer.PostFile(add, Site.Fields("Button1", "上传"), "docfile", name + ".bin", bytes).Headers.Location.ToString());
+                var link = Regex.Match(Tree(writer, page), "href='/(portal/binn.ashx\\?id=\\d+&guid=[^']+)' target=\"_blank\">" + name + ".bin</a>\\s*6 字节 Name " + name + "w ").Groups[1].Value;
+                Assert.Equal(bytes, Site.Client().GetByteArrayAsync(link).Result);
+            }
+        }
+
+        [Fact]
+        public void FormItemsShowOnTheTreePageAndTheHomePictures()
+        {
+            int page = Page(0, "pageform");
+            using (var writer = Writer())
+            {
+                Assert.DoesNotContain(name + ".png", writer.Page("portal/home_pic.aspx?treeid=" + page));
+                string add = "portal/Pageform.aspx?mid=" + tree + "&treeid=" + page + "&op=add&tabid=" + tab;
+                Assert.Contains("'/" + add + "'", Tree(writer, page, "&editmode=1"));
+                writer.PostBack(add, Site.Fields("title", "", "titleimg", "empty.png", "Button1", "保存"));
+                writer.PostBack(add, Site.Fields("title", "表单" + name, "titleimg", name + ".png", "contents", "<b>form" + name + "</b>", "Button1", "保存"));
+                Assert.Matches("表单" + name + "</div>\\s*<img src=\"" + name + ".png\" />\\s*<div class=\"m_contents\"><b>form" + name, Tree(writer, page));
+                Assert.Contains(name + ".png", writer.Page("portal/home_pic.aspx?treeid=" + page));
+                Assert.Equal(0, Db.Scalar("select count(*) from portal_pageform where treeid = @p0 and titleimg = 'empty.png'", page));
+            }
+        }
+
+        [Fact]
+        public void ModulePositionMovesTheModuleToItsPanel()
+        {
+            int page = Page(0, "pages");
+            using (var writer = Writer())
+            {
+                string url = "portal/pagemoduleposition.aspx?mid=" + tree + "&treeid=" + page + "&tabid=" + tab;
+                Assert.Contains("href=\"" + url.Substring(7).Replace("&", "&amp;") + "\">设置编辑模块位置", Tree(writer, page, "&editmode=1"));
+                Assert.Contains("value=\"contentPanel\">", writer.Page(url).Split(new[] { "selected=\"selected\"" }, StringSplitOptions.None)[1]);
+                writer.PostBack(url, Site.Fields("panelname", "rightPanel", "orderid", "3", "Button1", "保存"));
+                Assert.Matches("id=\"ctl00_main_contentPanel\"></td>\\s*<td id=\"ctl00_main_rightPanel\"><div class=\"block\">", Tree(writer, page));
+                Assert.Equal(3, Db.Scalar("select orderid from portal_modules where moduleid = @p0", tree));
+            }
+        }
+
+        [Fact]
+        public void TreeEditPagesRefuseWhoMayNotWriteThePage()
+        {
+            int page = Page(0, "pages");
+            int block = Row("portal_pagescontents", "moduleid, treeid, title, contents", tree, page, "T", "x");
+            string q = "mid=" + tree + "&treeid=" + page + "&tabid=" + tab;
+            using (var reader = As("r"))
+            using (var guest = new Site())
+                foreach (var url in new[] { "PageContents.aspx?op=add&", "pagecontents.aspx?id=" + block + "&", "Pagedoc.aspx?op=add&", "Pageform.aspx?op=add&", "pagemoduleposition.aspx?" })
+                {
+                    Assert.Equal("/accessdeny.aspx", reader.Get("portal/" + url + q).Headers.Location.ToString());
+                    Assert.Contains("login.aspx", guest.Get("portal/" + url + q).Headers.Location.ToString());
+                }
+        }
+
         [Fact]
         public void PhotoViewerAndGroupsGoToThePreviousAndNext()
         {

@@ -55,9 +55,26 @@ namespace Portal.Tests
         /// </summary>
         public HttpResponseMessage PostBack(string url, IEnumerable<KeyValuePair<string, string>> fields, string page = null)
         {
-            var hidden = Regex.Matches(page ?? Page(url), "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+            return client.PostAsync(url, new FormUrlEncodedContent(Hidden(page ?? Page(url), fields))).Result;
+        }
+
+        /// <summary>PostBack as a browser uploading a file in the file field (a multipart form).</summary>
+        public HttpResponseMessage PostFile(string url, IEnumerable<KeyValuePair<string, string>> fields, string fileField, string fileName, byte[] bytes)
+        {
+            var form = new MultipartFormDataContent();
+            foreach (var field in Hidden(Page(url), fields))
+                form.Add(new StringContent(field.Value), "\"" + field.Key + "\"");
+            var file = new ByteArrayContent(bytes);
+            file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
+            form.Add(file, "\"" + fileField + "\"", "\"" + fileName + "\"");
+            return client.PostAsync(url, form).Result;
+        }
+
+        private static IEnumerable<KeyValuePair<string, string>> Hidden(string page, IEnumerable<KeyValuePair<string, string>> fields)
+        {
+            var hidden = Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]*)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
                 .Cast<Match>().Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value)));
-            return client.PostAsync(url, new FormUrlEncodedContent(hidden.Where(h => fields.All(f => f.Key != h.Key)).Concat(fields))).Result;
+            return hidden.Where(h => fields.All(f => f.Key != h.Key)).Concat(fields);
         }
 
         /// <summary>Signs in to the portal (login.aspx) as a users_users user.</summary>
