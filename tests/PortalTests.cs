@@ -360,6 +360,29 @@ namespace Portal.Tests
         }
 
         [Fact]
+        public void WithTheSecurityCodeOnOnlyTheCodeOfTheImageLetsAMessageIn()
+        {
+            int cat = Row("portal_messagecat", "catname", "类" + name);
+            using (var admin = As("a", "Administrators"))
+            using (var guest = new Site())
+            {
+                admin.PostBack("portal/MessageConfig.aspx", Site.Fields("PItemsControl2$usesecuritycode", "on", "PItemsControl2$btn_save", "保存"));
+                var page = guest.Page("portal/WriteMessage.aspx");
+                Assert.Contains("<img src=\"yzm.ashx\"", page);
+                var image = guest.Get("portal/yzm.ashx");
+                Assert.Equal("image/png", image.Content.Headers.ContentType.MediaType);
+                var code = Regex.Match(string.Join(";", image.Headers.GetValues("Set-Cookie")), "yzmcode=(\\d+)").Groups[1].Value;
+                foreach (var typed in new[] { code + "0", code })
+                {
+                    var posted = guest.PostBack("portal/WriteMessage.aspx", Site.Fields(M + "lytype", cat.ToString(), M + "title", typed + name,
+                        M + "content_2", "text", M + "VerifyCode", typed, M + "Button1", "提交留言"), page);
+                    Assert.Contains(typed == code ? "留言发布成功" : "验证码错误", Text(posted));
+                    Assert.Equal(typed == code ? 1 : 0, Db.Scalar("select count(*) from portal_messages where title = @p0", typed + name));
+                }
+            }
+        }
+
+        [Fact]
         public void PhotoAdminOrdersSetsTheDefaultAndDeletes()
         {
             int group = Row("portal_photoes", "moduleid, title, istop", tree, "a", 1);
