@@ -59,6 +59,20 @@ namespace Portal.Tests
         }
 
         [Fact]
+        public void TheSettingsAreForSignedInUsersAndTheMailPasswordIsNotLogged()
+        {
+            using (var anonymous = new Site())
+                foreach (var url in new[] { "Setting", "Setting/View/EMAIL_PASSWORD", "Setting/EditTemplate/EMAIL_PASSWORD" })
+                    Assert.Equal(HttpStatusCode.Redirect, anonymous.Get(url).StatusCode);
+            using (var site = SignedIn())
+            {
+                var password = Value("EMAIL_PASSWORD");
+                site.Post("Setting/EditTemplate/EMAIL_PASSWORD", Site.Fields("Name", "EMAIL_PASSWORD", "Value", password));
+                Assert.Equal(0, Convert.ToInt32(Db.Scalar("select count(*) from Logs where Text like @p0", "%EMAIL_PASSWORD%" + password + "%")));
+            }
+        }
+
+        [Fact]
         public void ViewShowsTheTemplateAsItsHtml()
         {
             using (var site = SignedIn())

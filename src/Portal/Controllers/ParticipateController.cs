@@ -81,6 +81,8 @@ namespace Portal.Controllers
         public ActionResult View(int id)
         {
             var currentParticipate = _ParticipateunitOfWork.DoWork.Find(id);
+            if (currentParticipate == null)
+                return HttpNotFound();
             var query = _StreakunitOfWork.DoWork.List(c => c.ParticipateId == id).ToList();
             var LastStreaks = query.GroupBy(item => item.TypeId).Select(c => c.OrderByDescending(x=> x.StreakDate).FirstOrDefault()).ToList();
             ViewBag.ParticpantId = id;
@@ -203,7 +205,7 @@ namespace Portal.Controllers
                 Response.ClearContent();
                 Response.AddHeader("Content-Type", "application/Excel");
                 Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                Response.AddHeader("content-disposition", "attachment; filename=" + filename + ".xlsx");
+                Response.AddHeader("content-disposition", "attachment; filename=\"" + filename + ".xlsx\"");
                 package.SaveAs(memoryStream);
                 memoryStream.WriteTo(Response.OutputStream);
                 Response.Flush();
@@ -220,7 +222,7 @@ namespace Portal.Controllers
                 Response.ClearContent();
                 Response.AddHeader("Content-Type", "application/Excel");
                 Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                Response.AddHeader("content-disposition", "attachment; filename=" + filename + ".xlsx");
+                Response.AddHeader("content-disposition", "attachment; filename=\"" + filename + ".xlsx\"");
                 package.SaveAs(memoryStream);
                 memoryStream.WriteTo(Response.OutputStream);
                 Response.Flush();

@@ -17,6 +17,7 @@ using System.Web.Security;
 
 namespace Portal.Controllers
 {
+    [Authorize]
     public class SettingController : Controller
     {
         readonly IUnitOfWork<Setting> _unitOfWork = new UnitOfWork<Setting>(new Entity("Entity"));
@@ -70,7 +71,7 @@ namespace Portal.Controllers
             _LogunitOfWork.DoWork.Add(new Log()
             {
                 LogDate = DateTime.Now,
-                Text = "Setting Saved : Name [" + Model.Name + "] value :  "+ Model.Value +" "
+                Text = "Setting Saved : Name [" + Model.Name + "] value :  "+ (Model.Name == "EMAIL_PASSWORD" ? "***" : Model.Value) +" "
             });
             _LogunitOfWork.SaveResult();
 

@@ -24,9 +24,10 @@ namespace Portal.Controllers.API
 
             var theImage = DrawByWC(freq);
             theImage.Save(stream, ImageFormat.Png);
+            theImage.Dispose();
             stream.Position = 0;
             result.Content = new StreamContent(stream);
-            result.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("image/bmp");
+            result.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("image/png");
             result.Content.Headers.ContentLength = stream.Length;
             return result;
         }
@@ -63,13 +64,18 @@ namespace Portal.Controllers.API
             var bitmap = new SkiaSharp.SKBitmap(sizerInput.Width, sizerInput.Height);
             var canvas = new SkiaSharp.SKCanvas(bitmap);
             canvas.Clear(SkiaSharp.SKColors.White);
-            canvas.DrawBitmap(cloudGenerator.Draw(), 0, 0);
+            var cloud = cloudGenerator.Draw();
+            canvas.DrawBitmap(cloud, 0, 0);
+            cloud.Dispose();
+            canvas.Dispose();
 
-            // Convert to Drawing.Image
+            // Convert to Drawing.Image; the image reads the stream as long as it lives, so the stream stays open
             using (var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
-            using (var inputStream = new MemoryStream())
             {
+                bitmap.Dispose();
+                var inputStream = new MemoryStream();
                 data.SaveTo(inputStream);
+                inputStream.Position = 0;
                 return Image.FromStream(inputStream);
             }
         }

@@ -318,7 +318,7 @@ namespace Portal.Controllers
             {
                 if (meetingUsersWithSubmited.Count >= 2)
                 {
-                    if (MeetingModel.Meeting.EnddateUTC.Value.AddMinutes(30) < DateTime.Now)
+                    if (MeetingModel.Meeting.EnddateUTC.Value.AddMinutes(30) < DateTime.UtcNow)
                     {
                         if (MeetingModel.Meeting.finalcamaginId == 1000)
                         {
@@ -336,7 +336,7 @@ namespace Portal.Controllers
             var participates = _ParticipateMeetingunitOfWork.DoWork.List(c => c.MeetingId == id);
             var StreakModel = _StreakunitOfWork.DoWork.List(c => c.MeetingId == id);
             var MeetingModel = _unitOfWork.DoWork.List(c => c.Id == id && c.Status != "CANCELLED" && c.finalcamaginId != 1000 && c.StartDate > DateTime.Now).FirstOrDefault();
-            bool timeResend = (MeetingModel != null ? MeetingModel.EnddateUTC.Value.AddMinutes(30) > DateTime.Now : false);
+            bool timeResend = (MeetingModel != null ? MeetingModel.EnddateUTC.Value.AddMinutes(30) > DateTime.UtcNow : false);
             var model = participates.Select(c => new ParticipateViewModel
             {
                 ParticpantRole = c.ParticpantRole,
@@ -530,7 +530,7 @@ namespace Portal.Controllers
             var RecurringModel = db.RecurringMeetings.FirstOrDefault(c => c.MeetingId == originalMeeting.Id);
             dynamic meetingDetails = null;
 
-            meetingDetails = meetingUsers.Select(c => new
+            meetingDetails = meetingUsers.OrderByDescending(c => c.SubmitDate).Select(c => new
                 {
                     SurveyId = c.Id,
                     MeetingTitle = meetingObject.Subject,
@@ -578,7 +578,7 @@ namespace Portal.Controllers
                     ServiceEmail = meetingObject.ServiceEmail,
                     PeopleRating = c.EffectiveMeetingAnswer,
                     SoberRating = c.MeetingScore
-                }).OrderByDescending(c => c.Submission_Date).ToList();
+                }).ToList();
 
 
             using (ExcelPackage package = new ExcelPackage())
@@ -666,7 +666,7 @@ namespace Portal.Controllers
                 Response.ClearContent();
                 Response.AddHeader("Content-Type", "application/Excel");
                 Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                Response.AddHeader("content-disposition", "attachment; filename=" + filename + ".xlsx");
+                Response.AddHeader("content-disposition", "attachment; filename=\"" + filename + ".xlsx\"");
 
                 package.SaveAs(memoryStrem);
                 memoryStrem.WriteTo(Response.OutputStream);
@@ -684,7 +684,7 @@ namespace Portal.Controllers
                 Response.ClearContent();
                 Response.AddHeader("Content-Type", "application/Excel");
                 Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                Response.AddHeader("content-disposition", "attachment; filename=" + filename + ".xlsx");
+                Response.AddHeader("content-disposition", "attachment; filename=\"" + filename + ".xlsx\"");
 
                 package.SaveAs(memoryStrem);
                 memoryStrem.WriteTo(Response.OutputStream);
@@ -713,7 +713,7 @@ namespace Portal.Controllers
                     done = typeForm.ReSend(id, true);
                     }
 
-            return Json(true);
+            return Json(done);
             }
         }
     }
