@@ -56,6 +56,19 @@ namespace Portal.Tests
         }
 
         [Fact]
+        public void AUserDeactivatedWhileSignedInIsSentToTheLogin()
+        {
+            using (var site = new Site())
+            {
+                var name = Site.NewUser("right", true);
+                site.SignIn(name, "right");
+                Assert.Contains(name, site.Page("Home"));
+                Db.Scalar("update Users set IsActive = @p0 where UserName = @p1", false, name);
+                Assert.Contains("Account/Login", site.Get("Home").Headers.Location.ToString());
+            }
+        }
+
+        [Fact]
         public void AddListAndViewARole()
         {
             using (var site = Admin())
