@@ -33,6 +33,20 @@ namespace Portal.Tests
         }
 
         [Fact]
+        public void CompletionRateAndParticipantsPerMeetingOfADateRange()
+        {
+            int meeting = Db.Meeting("Subject", "Old");
+            Db.Scalar("update Meeting set EndDate = @p0 where Id = @p1", new DateTime(1990, 6, 1), meeting);
+            Db.Insert("insert into MeetingUsers (MeetingId, SubmitDate) values (@p0, @p1)", meeting, new DateTime(1990, 6, 2));
+            Db.Insert("insert into MeetingUsers (MeetingId) values (@p0)", meeting);
+            Assert.Equal(50m, ManageReports.StretchOverallWrapUpAvarageComplationRate(new DateTime(1990, 1, 1), new DateTime(1991, 1, 1)));
+            Assert.Equal(2m, ManageReports.StretchAvarageNumberofMeetingParticpant(new DateTime(1990, 1, 1), new DateTime(1991, 1, 1)));
+            // a range with no meeting and no submission in it
+            Assert.Equal(0m, ManageReports.StretchOverallWrapUpAvarageComplationRate(new DateTime(1980, 1, 1), new DateTime(1981, 1, 1)));
+            Assert.Equal(0m, ManageReports.StretchAvarageNumberofMeetingParticpant(new DateTime(1980, 1, 1), new DateTime(1981, 1, 1)));
+        }
+
+        [Fact]
         public void UnitOfWorkAddsReadsEditsAndDeletes()
         {
             var email = Guid.NewGuid().ToString("N") + "@example.com";

@@ -103,8 +103,8 @@ namespace Portal.Models
             using (ApplicationDbContext context = new ApplicationDbContext())
             {
                 
-                var selectQuery = @"select convert(Decimal(16,1), (count( DISTINCT SendGridMessages.xmessageid )/
-                CAST( (select count(id)  from  meetingusers where meetingid=@meetingId)as decimal )))*100 from meeting  
+                var selectQuery = @"select isnull(convert(Decimal(16,1), (count( DISTINCT SendGridMessages.xmessageid )/
+                CAST( nullif((select count(id)  from  meetingusers where meetingid=@meetingId), 0)as decimal )))*100, 0) from meeting  
                 inner join meetingusers on meeting.id = meetingusers.meetingid
                 inner join [dbo].[SendGridMessages] on meetingusers.[SGMessageID]=SendGridMessages.xmessageid
                 where meeting.id =@meetingId and SendGridMessages.eventname ='CLICK'";
@@ -119,8 +119,8 @@ namespace Portal.Models
             using (ApplicationDbContext context = new ApplicationDbContext())
             {
 
-                var selectQuery = @"select convert(Decimal(16,1), (count( DISTINCT SendGridMessages.xmessageid )/ 
-                CAST( (select count(id)  from  meetingusers where meetingid=@meetingId)as decimal )))*100from meeting  
+                var selectQuery = @"select isnull(convert(Decimal(16,1), (count( DISTINCT SendGridMessages.xmessageid )/ 
+                CAST( nullif((select count(id)  from  meetingusers where meetingid=@meetingId), 0)as decimal )))*100, 0)from meeting  
                 inner join meetingusers on meeting.id = meetingusers.meetingid
                 inner join [dbo].[SendGridMessages] on meetingusers.[SGFinalReportMessageID]=SendGridMessages.xmessageid
                 where meeting.id =@meetingId and SendGridMessages.eventname ='OPEN'";
@@ -134,10 +134,10 @@ namespace Portal.Models
 
             using (ApplicationDbContext context = new ApplicationDbContext())
             {
-                var dateFilterQuery = ((dateFrom.HasValue) && (dateto.HasValue)) == true ? " Where submitdate > @dateFrom AND submitdate < @dateTo  " : "";
-                var selectQuery = @"select  convert(Decimal(16,2),
-                            ((SELECT COUNT(id) from meetingusers where submitdate IS NOT NULL  )/ CAST( ( COUNT(id))as decimal )))*100
-                            FROM meetingusers " + dateFilterQuery+" ";
+                var dateFilterQuery = ((dateFrom.HasValue) && (dateto.HasValue)) == true ? " Where enddate > @dateFrom AND enddate < @dateTo  " : "";
+                var selectQuery = @"select  isnull(convert(Decimal(16,2),
+                            (COUNT(submitdate)/ CAST( nullif( COUNT(meetingusers.id), 0)as decimal )))*100, 0)
+                            FROM meetingusers inner join [dbo].[Meeting] on meetingusers.meetingid= [dbo].[Meeting].Id " + dateFilterQuery+" ";
 
                 OpenRate = context.Database.SqlQuery<decimal>(selectQuery, DateParameters(dateFrom, dateto)).FirstOrDefault();
             }
@@ -150,7 +150,7 @@ namespace Portal.Models
             using (ApplicationDbContext context = new ApplicationDbContext())
             {
                 var dateFilterQuery = ((dateFrom.HasValue) && (dateto.HasValue)) == true ? " Where enddate > @dateFrom AND enddate < @dateTo  " : "";
-                var selectQuery = @"select  convert(Decimal(16,2), count(meetingusers.id)/ CAST( count( DISTINCT meeting.id) as decimal )) from meetingusers 
+                var selectQuery = @"select  isnull(convert(Decimal(16,2), count(meetingusers.id)/ CAST( nullif(count( DISTINCT meeting.id), 0) as decimal )), 0) from meetingusers 
                 inner join [dbo].[Meeting] on meetingusers.meetingid= [dbo].[Meeting].Id  " + dateFilterQuery+ " ";
 
                 OpenRate = context.Database.SqlQuery<decimal>(selectQuery, DateParameters(dateFrom, dateto)).FirstOrDefault();
