@@ -18,10 +18,11 @@ namespace Portal.Extentions
  [LockoutEndDateUtc], [LockoutEnabled], [AccessFailedCount], [UserName], 
  [FirstName], [LastName], [IsActive], [ProfilePicture], [Discriminator]) 
 VALUES (N'32336486-9343-4e5b-bb0e-7b5a68ee9109', N'admin@admin.com', 0,
- N'AHwdPVptXmmuPLRENqivlSBTX3sEn6u+xfIkT8qdaS4nVIzb4c+//vFaPvMsQyRyqg==', 
- N'8180346e-7908-492a-ae66-d80831447c68', NULL, 0, 1, NULL, 0, 0, N'admin', N'system', N'admin', 1, NULL, N'User')";
+ @passwordHash, 
+ @securityStamp, NULL, 0, 1, NULL, 0, 0, N'admin', N'system', N'admin', 1, NULL, N'User')";
                 Changecontext.Database.ExecuteSqlCommand(
-                 queryString);
+                 queryString, new System.Data.SqlClient.SqlParameter("@passwordHash", System.Web.Configuration.WebConfigurationManager.AppSettings["AdminPasswordHash"]),
+                 new System.Data.SqlClient.SqlParameter("@securityStamp", System.Web.Configuration.WebConfigurationManager.AppSettings["AdminSecurityStamp"]));
             }
         }
         public static void UpgradeSchema2()
