@@ -51,7 +51,8 @@ namespace Portal.Models
 
                     foreach (var uid in uids)
                     {
-
+                        try
+                        {
 
 
                         var message = client.Inbox.GetMessage(uid);
@@ -92,8 +93,11 @@ namespace Portal.Models
                                 invitation.TimeZone = GetTimeZone(message.Subject, invitation.TimeZone);
                                 dynamic myObject = ExtractDateFromString(message.Subject);
 
-                                invitation.StartDate = myObject.StartDate;
-                                invitation.EndDate = myObject.EndDate;
+                                if (myObject != null)
+                                {
+                                    invitation.StartDate = myObject.StartDate;
+                                    invitation.EndDate = myObject.EndDate;
+                                }
                             }
 
                             if (iCalEvent.RecurrenceId != null)
@@ -103,7 +107,7 @@ namespace Portal.Models
                             }
 
 
-                            invitation.IsCanceled = iCalEvent.Status.Equals("CANCELLED");
+                            invitation.IsCanceled = iCalEvent.Status == "CANCELLED";
                             invitation.IsRecurring = iCalEvent.RecurrenceRules.Count > 0;
                             if (invitation.IsRecurring)
                             {
@@ -132,6 +136,11 @@ namespace Portal.Models
 
                             invitations.Add(invitation);
                         }
+                        }
+                        catch (Exception)
+                        {
+                            // left unseen (GetMessage only peeks), so read again next time
+                        }
                     }
                 }
             }
@@ -153,6 +162,8 @@ namespace Portal.Models
 
 
             MatchCollection matches = re.Matches(test);
+            if (matches.Count < 2)
+                return null;
             var startDate = DateTime.Parse(matches[0].Value);
             var endDate = DateTime.Parse(matches[1].Value);
 
