@@ -61,7 +61,7 @@ namespace Portal.Models
             string choices = GetChoices(participates);
 
             TYPEFORM_JSON = TYPEFORM_JSON.Replace("<CHOICES>", choices);
-            TYPEFORM_JSON = TYPEFORM_JSON.Replace("<TITLE>", Meeting.Subject);
+            TYPEFORM_JSON = TYPEFORM_JSON.Replace("<TITLE>", System.Web.HttpUtility.JavaScriptStringEncode(Meeting.Subject));
 
             string Json = Newtonsoft.Json.JsonConvert.SerializeObject(model);
 
