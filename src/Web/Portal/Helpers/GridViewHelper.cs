@@ -18,9 +18,11 @@ namespace Portal.Helpers
     {
         public static MvcHtmlString WebGridFor<T>(this HtmlHelper<T> helper, IEnumerable<dynamic> source, List<WebGridColumn> columns = null, int? rowsPerPage = 25, bool canPage = true, bool canSort = true, bool canCheck = false, bool autoBindColumns = false, bool fillEmptyRows = false, bool enableControls = true, string title = "", bool? enableAjaxModal = null, bool subView = false, string subViewAction = "", bool? allowView = null, bool? allowEdit = null, bool? allowDelete = null, string viewAction = "View", string editAction = "Edit", string deleteAction = "Delete", string ExtraAction = "", string ActionName = "",bool CurrentSeason = true)
         {
-            
+            bool bindColumns = autoBindColumns && columns == null;
+            if (bindColumns)
+                columns = new List<WebGridColumn>();
             if (canCheck)
-                columns?.Add(new WebGridColumn { CanSort = false, Header = "{checkall}", Format = col => "@<text><input type='checkbox' name='ids' value='@item.Id' /></text>" });
+                columns?.Add(new WebGridColumn { CanSort = false, Header = "{checkall}", Format = col => new HtmlString($"<input type='checkbox' name='ids' value='{HttpUtility.HtmlAttributeEncode(Convert.ToString(col.Id))}' />") });
 
             if (source == null)
                 return MvcHtmlString.Empty;
@@ -41,10 +43,9 @@ namespace Portal.Helpers
                     columns?.Add(new WebGridColumn { Header = "Controls", Format = q => ControlColumns(helper, q.Id, allowView.Value, allowEdit.Value, allowDelete.Value, enableAjaxModal, viewAction, editAction, deleteAction, ExtraAction, ActionName, subview: subView, subViewAction: subViewAction) });
             }
 
-            if (autoBindColumns && columns == null)
+            if (bindColumns)
             {
-                columns = new List<WebGridColumn>();
-                grid.ColumnNames.ToList().ForEach(name => columns.Add(new WebGridColumn { ColumnName = name, Header = name }));
+                columns.InsertRange(0, grid.ColumnNames.Select(name => new WebGridColumn { ColumnName = name, Header = name }));
             }
 
             columns?.ForEach(c => c.Header = c.Header + " " + SortDirection(ref grid, c.ColumnName));
@@ -78,6 +79,8 @@ namespace Portal.Helpers
         private static MvcHtmlString DataTableView(this HtmlHelper helper, MvcHtmlString grid,string title)
         {
             var sb = new StringBuilder();
+            if (!string.IsNullOrEmpty(title))
+                sb.Append($"<div class='ibox-title'><h5>{HttpUtility.HtmlEncode(title)}</h5></div>");
             sb.Append($"<div class='ibox-content'>{grid}</div>");
 
             return new MvcHtmlString(sb.ToString());
