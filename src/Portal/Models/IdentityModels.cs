@@ -22,7 +22,9 @@ namespace Portal.Models
             userIdentity.AddClaim(new Claim("Email", this.Email));
             userIdentity.AddClaim(new Claim("FirstName", this.FirstName));
             userIdentity.AddClaim(new Claim("LastName", this.LastName));
-            var groups = new ApplicationDbContext().UserPermissions.Where(c => c.UserId == this.Id).Select(x=>x.Permission.GroupName).Distinct().ToArray();
+            string[] groups;
+            using (var db = new ApplicationDbContext())
+                groups = db.UserPermissions.Where(c => c.UserId == this.Id).Select(x=>x.Permission.GroupName).Distinct().ToArray();
             var all = string.Join(",",groups.ToArray());
             userIdentity.AddClaim(new Claim("GroupNames", all));
             if (!String.IsNullOrEmpty(this.ProfilePicture)) {

@@ -45,7 +45,7 @@ namespace Portal.Helpers
                 var CurrentGroup = claimIdentity.FindFirst("groupnames")?.Value;
                 foreach (var item in SubNavs)
                 {
-                    if (CurrentGroup != null && CurrentGroup.Contains(item))
+                    if (CurrentGroup != null && CurrentGroup.Split(',').Contains(item))
                         return true;
                 }
                 return false;

@@ -236,16 +236,18 @@ namespace Portal.Models
 
         public static string GetSettingValue(string setting)
         {
-            var context = new Entity("Entity");
-            var CredentialSettingFirstValue = context.Settings.FirstOrDefault(c => c.Name == setting);
+            Setting CredentialSettingFirstValue;
+            using (var context = new Entity("Entity"))
+                CredentialSettingFirstValue = context.Settings.FirstOrDefault(c => c.Name == setting);
             GC.Collect();
             return CredentialSettingFirstValue.Value;
         }
 
         public static List<Setting> GetSetting()
         {
-            var context = new Entity("Entity");
-            var Setting = context.Settings.ToList();
+            List<Setting> Setting;
+            using (var context = new Entity("Entity"))
+                Setting = context.Settings.ToList();
             GC.Collect();
             return Setting;
         }
