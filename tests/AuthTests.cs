@@ -76,7 +76,7 @@ namespace Portal.Tests
                 var name = "Role " + Guid.NewGuid().ToString("N");
                 int id = AddRole(site, name, RolesView, RolesList);
                 Assert.Equal(2, Convert.ToInt32(Db.Scalar("select count(*) from RolePermissions where RoleId = @p0", id)));
-                Assert.Contains("Auth/Roles/Edit/" + id, site.Page("Auth/Roles"));
+                Assert.Contains("Auth/Roles/Edit/" + id, site.Page("Auth/Roles?page=" + ((Convert.ToInt32(Db.Scalar("select count(*) from Roles where Id <= @p0", id)) - 1) / 25 + 1)));
                 var view = site.Page("Auth/Roles/View/" + id);
                 Assert.Contains(name, view);
                 Assert.Contains("value=\"" + RolesView + "\" checked", view);
