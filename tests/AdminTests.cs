@@ -129,6 +129,8 @@ namespace Portal.Tests
 
                 var url = "admin/Users_EditUser.aspx?id=" + uid;
                 Assert.Contains("value=\"编辑\"", site.Page(url));
+                Db.Scalar("update users_users set avtor = 'images/o''neil.png' where uid = @p0", uid);
+                Assert.Contains("ResetImg('images/o\\u0027neil.png'", site.Page(url));
                 Assert.Contains("更新成功", Post(site, url, M + "username", tag + "ed", M + "password", "", M + "txt_displayname", "改名", M + "ddl_sex", "男", M + "update", "更新"));
                 Assert.Equal("改名|男", Db.Scalar("select displayname + '|' + sex from users_users where uid = @p0", uid));
                 Assert.Equal(hash, Db.Scalar("select password from users_users where uid = @p0", uid));
@@ -313,8 +315,14 @@ namespace Portal.Tests
         public void DeleteAFormMarksItDeleted()
         {
             int item = Item("001");
-            using (var site = As("app"))
-                Assert.Contains("操作成功", Post(site, "portal/deletepagevote.aspx?id=" + item, "btn_del", "删除"));
+            var url = "portal/deletepagevote.aspx?id=" + item + "&treeid=" + tree;
+            using (var site = As("adm"))
+            using (var guest = new Site())
+            {
+                guest.PostBack(url, Site.Fields("btn_del", "删除"), site.Page(url));
+                Assert.Equal(0, Db.Scalar("select isdelete from survery_lists where id = @p0", item));
+                Assert.Contains("操作成功", Post(site, url, "btn_del", "删除"));
+            }
             Assert.Equal(1, Db.Scalar("select isdelete from survery_lists where id = @p0", item));
         }
 

@@ -98,7 +98,7 @@ namespace Vote.Admin
                         catch
                         {
                         }
-                        base.Page.RegisterStartupScript("initimg", "<script>ResetImg('" + this.image_small.Text + "','" + this.image_small.Text + "');</script>");
+                        base.Page.RegisterStartupScript("initimg", "<script>ResetImg('" + HttpUtility.JavaScriptStringEncode(this.image_small.Text) + "','" + HttpUtility.JavaScriptStringEncode(this.image_small.Text) + "');</script>");
                     }
                 }
             }

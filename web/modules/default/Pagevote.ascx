@@ -9,7 +9,7 @@
                 <a href='<%# ResolveUrl("~/portal/appform_auditpeople.aspx?id=" + Eval("id") + "&treeid=" + Eval("treeid")) %>' target="_blank">送审</a>
                 <a href='<%# ResolveUrl("~/portal/audit/auditlogs.aspx?id=" + Eval("id")) %>' target="_blank">审批记录</a>
             </asp:Panel>
-            <span id="pnl_edit" runat="server"><%# cedit ? "<a href=\"" + ResolveUrl("~/portal/deletepagevote.aspx?id=" + Eval("id")) + "\" target=\"_blank\">删除</a>" : "" %></span></li>
+            <span id="pnl_edit" runat="server"><%# cedit ? "<a href=\"" + ResolveUrl("~/portal/deletepagevote.aspx?id=" + Eval("id") + "&treeid=" + Eval("treeid")) + "\" target=\"_blank\">删除</a>" : "" %></span></li>
     </ItemTemplate>
     <FooterTemplate></ul></FooterTemplate>
 </asp:Repeater>
