@@ -332,6 +332,8 @@ namespace Portal.Tests
                 Assert.Matches("标签" + name + ".*职位类" + name + "[\\s\\S]*job" + name + "[\\s\\S]*needs", job1);
                 var job2 = site.Page("portal/Job_Detail.aspx?itemid=" + job + "&mid=" + tree + "&tabid=" + tab + "&jobcatid=" + jobcat);
                 Assert.Matches("职位类" + name + "</a> &gt; job" + name + "[\\s\\S]*needs", job2);
+                Db.Scalar("delete from portal_job where itemid = @p0", job);
+                Assert.DoesNotContain("needs", site.Page("portal/Job_Detail.aspx?itemid=" + job + "&mid=" + tree + "&tabid=" + tab + "&jobcatid=" + jobcat));
             }
         }
 
@@ -360,7 +362,7 @@ namespace Portal.Tests
         }
 
         [Fact]
-        public void WithTheSecurityCodeOnOnlyTheCodeOfTheImageLetsAMessageIn()
+        public void WithTheSecurityCodeOnAWrongCodeIsRefusedAndTheImageKeepsItsCodeOnTheServer()
         {
             int cat = Row("portal_messagecat", "catname", "类" + name);
             using (var admin = As("a", "Administrators"))
@@ -369,15 +371,15 @@ namespace Portal.Tests
                 admin.PostBack("portal/MessageConfig.aspx", Site.Fields("PItemsControl2$usesecuritycode", "on", "PItemsControl2$btn_save", "保存"));
                 var page = guest.Page("portal/WriteMessage.aspx");
                 Assert.Contains("<img src=\"yzm.ashx\"", page);
-                var image = guest.Get("portal/yzm.ashx");
-                Assert.Equal("image/png", image.Content.Headers.ContentType.MediaType);
-                var code = Regex.Match(string.Join(";", image.Headers.GetValues("Set-Cookie")), "yzmcode=(\\d+)").Groups[1].Value;
-                foreach (var typed in new[] { code + "0", code })
+                for (int i = 0; i < 2; i++)
                 {
-                    var posted = guest.PostBack("portal/WriteMessage.aspx", Site.Fields(M + "lytype", cat.ToString(), M + "title", typed + name,
-                        M + "content_2", "text", M + "VerifyCode", typed, M + "Button1", "提交留言"), page);
-                    Assert.Contains(typed == code ? "留言发布成功" : "验证码错误", Text(posted));
-                    Assert.Equal(typed == code ? 1 : 0, Db.Scalar("select count(*) from portal_messages where title = @p0", typed + name));
+                    var posted = guest.PostBack("portal/WriteMessage.aspx", Site.Fields(M + "lytype", cat.ToString(), M + "title", i + name,
+                        M + "content_2", "text", M + "VerifyCode", "0", M + "Button1", "提交留言"), page);
+                    Assert.Contains("验证码错误", Text(posted));
+                    Assert.Equal(0, Db.Scalar("select count(*) from portal_messages where title = @p0", i + name));
+                    var image = guest.Get("portal/yzm.ashx");
+                    Assert.Equal("image/png", image.Content.Headers.ContentType.MediaType);
+                    Assert.DoesNotContain("yzmcode", image.Headers.ToString());
                 }
             }
         }

@@ -77,7 +77,7 @@ namespace Zalvatro.Web.Portal
 
                 if (UseSecurityCode == "1")
                 {
-                    if (string.Compare(Request.Cookies["yzmcode"].Value, VerifyCode.Value, true) != 0)
+                    if (string.Compare(Session["yzmcode"] as string, VerifyCode.Value, true) != 0)
                     {
                         RegisterClientScriptBlock("err1", "<script>alert('验证码错误!')</script>");
                         return;

@@ -43,10 +43,13 @@ namespace Portal.Portal
 
             DataSet itemds = DBHelper.Instance.ExeDataSet(" select * from portal_job where itemid=" + _itemid);
 
-            DataRow dr = itemds.Tables[0].Rows[0];
+            if (itemds.Tables[0].Rows.Count > 0)
+            {
+                DataRow dr = itemds.Tables[0].Rows[0];
 
 
-            Page.Title = lbl_title.Text = dr["jobtitle"].ToString();
+                Page.Title = lbl_title.Text = dr["jobtitle"].ToString();
+            }
 
             fv_detail.DataSource = itemds;
             fv_detail.DataBind();
