@@ -80,7 +80,7 @@ namespace Portal.Portal
             }
             FormsAuthentication.SetAuthCookie(txt_username.Text.Trim(), false);
             string url = Request.QueryString["ReturnUrl"];
-            Response.Redirect(url != null && url.StartsWith("/") && !url.StartsWith("//") ? url : "~/portal/default.aspx");
+            Response.Redirect(url != null && url.StartsWith("/") && !url.StartsWith("//") && !url.StartsWith("/\\") ? url : "~/portal/default.aspx");
         }
     }
 }

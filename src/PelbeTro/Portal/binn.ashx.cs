@@ -49,21 +49,28 @@ namespace Portal.Portal
                 guid = guid.Substring(0, 80);
             }
             SqlDataReader sdr = DBHelper.Instance.ExeDataReader(" select * from portal_pagedoc where id=" + int.Parse(id) + " and guid='" + guid.Replace("'", "''") + "'");
-            sdr.Read();
-            string contentType = sdr["contenttype"].ToString();  //Content Type
-            int ContentLength = int.Parse(sdr["length"].ToString());  //Size
-            Byte[] buffer = (Byte[])sdr["docs"];         //Binary data
-            context.Response.Charset = "utf-8";
-            context.Response.ContentType = contentType;
-            if (isOpenInBroswer)
+            Byte[] buffer;
+            try
             {
-                context.Response.AddHeader("Content-Disposition", "inline;filename=" + HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(sdr["filename"].ToString())));
+                sdr.Read();
+                string contentType = sdr["contenttype"].ToString();  //Content Type
+                int ContentLength = int.Parse(sdr["length"].ToString());  //Size
+                buffer = (Byte[])sdr["docs"];         //Binary data
+                context.Response.Charset = "utf-8";
+                context.Response.ContentType = contentType;
+                if (isOpenInBroswer)
+                {
+                    context.Response.AddHeader("Content-Disposition", "inline;filename=" + HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(sdr["filename"].ToString())));
+                }
+                else
+                {
+                    context.Response.AddHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(sdr["filename"].ToString())));
+                }
             }
-            else
+            finally
             {
-                context.Response.AddHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(sdr["filename"].ToString())));
+                sdr.Close();
             }
-            sdr.Close();
             context.Response.BinaryWrite(buffer);
             context.Response.End();
 
@@ -87,14 +94,21 @@ namespace Portal.Portal
             }
 
             SqlDataReader sdr = DBHelper.Instance.ExeDataReader(sql);
-            sdr.Read();
+            Byte[] buffer;
+            try
+            {
+                sdr.Read();
 
-            context.Response.Charset = "utf-8";
-            string contentType = sdr["contenttype"].ToString();  //Content Type
-            int ContentLength = int.Parse(sdr["length"].ToString());  //Size
-            Byte[] buffer = (Byte[])sdr["imagethumdata"];         //Binary data
-            context.Response.AddHeader("Content-Disposition", "inline;filename=" + HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(sdr["filename"].ToString())));
-            sdr.Close();
+                context.Response.Charset = "utf-8";
+                string contentType = sdr["contenttype"].ToString();  //Content Type
+                int ContentLength = int.Parse(sdr["length"].ToString());  //Size
+                buffer = (Byte[])sdr["imagethumdata"];         //Binary data
+                context.Response.AddHeader("Content-Disposition", "inline;filename=" + HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(sdr["filename"].ToString())));
+            }
+            finally
+            {
+                sdr.Close();
+            }
             context.Response.BinaryWrite(buffer);
             context.Response.End();
         }

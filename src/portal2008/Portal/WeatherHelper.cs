@@ -20,7 +20,7 @@ public class WeatherHelper
           exit = false;
           File.Create(path).Close();
       }
-      if (now.Subtract(writetime).TotalMinutes > 120 || !exit)
+      if (now.Subtract(writetime).TotalMinutes > 120 || !exit || new FileInfo(path).Length == 0)
       {
           if (WeatherHelper.GetWeather())
           {
@@ -42,15 +42,17 @@ public class WeatherHelper
             string resten = "";
             System.Net.WebRequest request = System.Net.WebRequest.Create(url);
             request.Credentials = System.Net.CredentialCache.DefaultCredentials;
-            System.Net.HttpWebResponse response
-              = (System.Net.HttpWebResponse)request.GetResponse();
-            System.IO.Stream dataStream = response.GetResponseStream();
-            System.IO.StreamReader reader
-                = new System.IO.StreamReader(dataStream);
-            resten = reader.ReadToEnd();
-            reader.Close();
-            dataStream.Close();
-            response.Close();
+            using (System.Net.HttpWebResponse response
+              = (System.Net.HttpWebResponse)request.GetResponse())
+            {
+                System.IO.Stream dataStream = response.GetResponseStream();
+                System.IO.StreamReader reader
+                    = new System.IO.StreamReader(dataStream);
+                resten = reader.ReadToEnd();
+                reader.Close();
+                dataStream.Close();
+                response.Close();
+            }
             File.WriteAllText(path, resten);
             return true;
         }
