@@ -239,5 +239,51 @@ namespace Portal.Tests
             Assert.Equal(1, Count("portal_forums_reply", "postid = @p0", topic));
             Assert.Equal(1, Count("portal_forums_reply", "replyid = @p0", theirs));
         }
+
+        [Fact]
+        public void APostBackOfAnothersReplyLeavesItAsItWas()
+        {
+            int topic = Topic("t" + name, master), reply = Reply(topic, master, "theirs");
+            using (var site = As("e"))
+                site.PostBack("portal/Forums_Reply.aspx?id=" + topic + "&smallid=" + board + "&replyid=" + reply, Site.Fields(M + "txt_title", "x", M + "HtmlEdit1", "changed", M + "btn_reply", "回复"));
+            Assert.Equal("theirs", Db.Scalar("select contents from portal_forums_reply where replyid = @p0", reply));
+        }
+
+        [Fact]
+        public void APostBackOfAnothersTopicLeavesItAsItWas()
+        {
+            int topic = Topic("t" + name, master);
+            using (var site = As("e"))
+                site.PostBack("portal/Forums_newspost.aspx?smallid=" + board + "&id=" + topic, Site.Fields(M + "ddl_topictype", "0", M + "txt_title", "changed", M + "he_contents", "c", M + "btnSend", "更新话题"));
+            Assert.Equal("t" + name, Db.Scalar("select title from portal_forums_post where id = @p0", topic));
+        }
+
+        [Fact]
+        public void OnlyTheBoardMasterTopsATopic()
+        {
+            int topic = Topic("t" + name, member);
+            using (var site = As("e"))
+            {
+                site.PostBack("portal/Forums_op.aspx?op=top&id=" + topic + "&smallid=" + board, Site.Fields("ddl_posttype", "3", "btn_top", "确定"));
+                site.PostBack("portal/Forums_newspost.aspx?smallid=" + board, Site.Fields(M + "ddl_topictype", "3", M + "txt_title", "n" + name, M + "he_contents", "c", M + "btnSend", "发布话题"));
+            }
+            Assert.Equal(0, Db.Scalar("select posttype from portal_forums_post where id = @p0", topic));
+            Assert.Equal(0, Db.Scalar("select posttype from portal_forums_post where title = @p0", "n" + name));
+        }
+
+        [Fact]
+        public void ATopicsTitleIsShownAsTextAndQuotedAsIsInAReply()
+        {
+            int topic = Topic("<i>t" + name + "</i>", master);
+            Db.Scalar("update portal_forums_post set contents = 'c' where id = @p0", topic);
+            var url = "portal/Forums_details.aspx?id=" + topic + "&smallid=" + board;
+            using (var site = As("e"))
+            {
+                Assert.DoesNotContain("<i>t" + name, site.Page(url));
+                Assert.Contains("&lt;i&gt;t" + name, site.Page("portal/Forums_Reply.aspx?id=" + topic + "&smallid=" + board));
+                site.PostBack(url, Site.Fields(M + "txt_quickreply", "quick", M + "btn_reply", "快速回复"));
+            }
+            Assert.Equal("回复：<i>t" + name + "</i>", Db.Scalar("select title from portal_forums_reply where postid = @p0", topic));
+        }
     }
 }

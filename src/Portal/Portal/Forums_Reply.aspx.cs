@@ -54,7 +54,7 @@ namespace Zalvatro.Web.Portal
                 dr.Read();
                 if (dr.HasRows)
                 {
-                    hl_back.Text = dr["title"].ToString();
+                    hl_back.Text = HttpUtility.HtmlEncode(dr["title"].ToString());
                     hl_back.NavigateUrl = "Forums_details.aspx?id=" + dr["id"].ToString() + "&smallid=" + dr["smallid"].ToString();
                     if (dr["islock"].ToString() == "1")
                     {
@@ -111,6 +111,14 @@ namespace Zalvatro.Web.Portal
         {
             int uid = UserHelper.GetUserId;
             string uname = UserHelper.GetUserName;
+            PageSecurity pagesec = PortalHelper.GetPageSecurity();
+            isboard = pagesec.IsBoard;
+            if (!pagesec.MayWriteForum || (!isboard && (string.Concat(DBHelper.Instance.ExeScalar(" select islock from portal_forums_post where id=" + topicid)) == "1"
+                || (replyid > 0 && DBHelper.Instance.ExeScalar(" select replyid from portal_forums_reply where replyid=" + replyid + " and replyuid=" + uid) == null))))
+            {
+                Helper.Result(this, "无权编辑");
+                return;
+            }
             if (replyid > 0)
             {
 
@@ -118,7 +126,7 @@ namespace Zalvatro.Web.Portal
             }
             else
             {
-                ForumsHelper.Forums_ReplyPost(txt_title.Text, HtmlEdit1.Text, topicid, smallid, uid, uname, DateTime.Now, hl_back.Text);
+                ForumsHelper.Forums_ReplyPost(txt_title.Text, HtmlEdit1.Text, topicid, smallid, uid, uname, DateTime.Now, HttpUtility.HtmlDecode(hl_back.Text));
             }
             Response.Redirect("Forums_List.aspx?smallid=" + smallid);
         }

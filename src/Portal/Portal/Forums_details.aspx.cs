@@ -91,7 +91,7 @@ R.replyuid=users_users.uid
                 Helper.Result(this, "主题已经被删除");
                 return;
             }
-            if ((myid == int.Parse(ds.Tables[0].Rows[0]["uid"].ToString())) || isboard)
+            if ((myid.ToString() == ds.Tables[0].Rows[0]["uid"].ToString()) || isboard)
             {
                 canedit = true;
                 fv_details.FindControl("caneditthetopic").Visible = true;
@@ -109,7 +109,7 @@ R.replyuid=users_users.uid
             {
                 fv_details.FindControl("cantoptopic").Visible = false;
             }
-            lbl_title.Text = lb_detail.Text = ds.Tables[0].Rows[0]["title"].ToString();
+            lbl_title.Text = lb_detail.Text = HttpUtility.HtmlEncode(ds.Tables[0].Rows[0]["title"].ToString());
             bool islock = ds.Tables[0].Rows[0]["islock"].ToString() == "1" ? true : false;
             if (islock == true)
             {
@@ -137,7 +137,7 @@ R.replyuid=users_users.uid
             int uid = UserHelper.GetUserId;
             string uname = UserHelper.GetUserName;
 
-            ForumsHelper.Forums_ReplyPost("", this.txt_quickreply.Text, id, smallid, uid, uname, DateTime.Now, lb_detail.Text);
+            ForumsHelper.Forums_ReplyPost("", this.txt_quickreply.Text, id, smallid, uid, uname, DateTime.Now, HttpUtility.HtmlDecode(lb_detail.Text));
             Response.Redirect("Forums_List.aspx?smallid=" + smallid);
 
         }

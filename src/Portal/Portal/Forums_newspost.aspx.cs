@@ -136,7 +136,16 @@ namespace Zalvatro.Web.Portal
 
         protected void btnSend_Click(object sender, System.EventArgs e)
         {
+            if (!canpost || (id > 0 && !isboard && DBHelper.Instance.ExeScalar(" select id from portal_forums_post where id=" + id + " and senderid=" + uid) == null))
+            {
+                Helper.Result(this, "无权操作");
+                return;
+            }
             int typetopost = int.Parse(ddl_topictype.SelectedItem.Value);
+            if (!isboard)
+            {
+                typetopost = id > 0 ? Convert.ToInt32(DBHelper.Instance.ExeScalar(" select posttype from portal_forums_post where id=" + id)) : 0;
+            }
             string style = NewsHelper.FontStyle(bold, italic, underline, color, size);
 
             string hearttype = HeartImgControl1.GetHeartImg;

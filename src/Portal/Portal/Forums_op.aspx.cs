@@ -87,6 +87,11 @@ namespace Portal.Portal
 
         protected void btn_top_Click(object sender, EventArgs e)
         {
+            if (!isboard)
+            {
+                Helper.Result(this, "无权操作");
+                return;
+            }
             DBHelper.Instance.ExeNonquery(" update portal_forums_post set posttype=" + int.Parse(ddl_posttype.SelectedItem.Value) + " where id=" + id);
         }
 
