@@ -454,6 +454,7 @@ namespace Portal.Tests
             int vote = Page(0, "pagevote");
             for (int i = 0; i < 12; i++)
                 Row("survery_lists", "treeid, title", vote, "vote" + name + "_" + i);
+            Row("survery_lists", "treeid, title, isdelete", vote, "gone" + name, 1);
             using (var site = new Site())
             {
                 var first = Tree(site, vote);
@@ -461,6 +462,32 @@ namespace Portal.Tests
                 Assert.Contains("共12条 第1/2页", first);
                 Assert.Equal(2, Regex.Matches(Tree(site, vote, "&currentpage=2"), "vote" + name + "_").Count);
             }
+        }
+
+        [Fact]
+        public void PageAndImageNamesAreShownAsText()
+        {
+            int root = Page(0, "pages"), child = Page(root, "pages"), lone = Page(0, "pages");
+            foreach (var id in new[] { root, child, lone })
+                Db.Scalar("update portal_pages set pagename = @p0 where id = @p1", "<i>" + id + "</i>", id);
+            int[] images = Enumerable.Range(0, 3).Select(i => Image(child, "<i>img" + i)).ToArray();
+            using (var site = new Site())
+            {
+                var html = Tree(site, child);
+                Assert.DoesNotContain("<i>", html);
+                foreach (var id in new[] { root, child, lone })
+                    Assert.Contains("&lt;i&gt;" + id + "&lt;/i&gt;", html);
+                Assert.DoesNotContain("<i>img", site.Page("portal/imgholder.aspx?id=" + images[1] + "&treeid=" + child));
+            }
+        }
+
+        [Fact]
+        public void APageThatIsGoneShowsAnEmptyTree()
+        {
+            int page = Page(0, "pages");
+            Db.Scalar("delete from portal_pages where id = @p0", page);
+            using (var site = new Site())
+                Assert.DoesNotContain("模块发生错误", Tree(site, page));
         }
     }
 }

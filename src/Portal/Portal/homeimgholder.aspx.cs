@@ -35,7 +35,7 @@ namespace Portal.Portal
             {
                 DataRow dr = ds_prenext.Tables[0].Rows[0];
                 lb_prev.Text = "<a href=imgholder.aspx?id=" + dr["id"].ToString() + "&treeid=" + dr["treeid"].ToString() + ">";
-                lb_prev.Text += dr["filename"].ToString();
+                lb_prev.Text += HttpUtility.HtmlEncode(dr["filename"].ToString());
                 lb_prev.Text += " </a>  ";
                 lt_prev.Text = "left=imgholder.aspx?id=" + dr["id"].ToString() + "&treeid=" + dr["treeid"].ToString();
 
@@ -53,7 +53,7 @@ namespace Portal.Portal
             {
                 DataRow dr = ds_prenext.Tables[1].Rows[0];
                 lb_next.Text = "<a href=imgholder.aspx?id=" + dr["id"].ToString() + "&treeid=" + dr["treeid"].ToString() + ">";
-                lb_next.Text += dr["filename"].ToString();
+                lb_next.Text += HttpUtility.HtmlEncode(dr["filename"].ToString());
                 lb_next.Text += " </a>  ";
                 lt_next.Text = "right=imgholder.aspx?id=" + dr["id"].ToString() + "&treeid=" + dr["treeid"].ToString();
             }

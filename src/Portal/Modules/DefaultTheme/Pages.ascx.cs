@@ -139,7 +139,7 @@ namespace Zalvatro.Web.Modules
          
             if (treeid>0)
             {
-                string types = DBHelper.Instance.ExeScalar(" select types from portal_pages where id=" + treeid).ToString();
+                string types = string.Concat(DBHelper.Instance.ExeScalar(" select types from portal_pages where id=" + treeid));
                 string mpath = "";
                 if (types == "pages")
                 {
@@ -274,12 +274,12 @@ namespace Zalvatro.Web.Modules
 
                     if (pCount > 0)
                     {
-                        strHtml.Append("  <a cnode=" + cnode + "   class='dropdown-toggle' href='default.aspx?treeid=" + pRow["id"].ToString() + "&tabid=" + _tabid + @"&types=" + pRow["types"] + @"&node=" + pRow["pagename"] + @"' >  ▶ " + pRow["pagename"].ToString() + "");
+                        strHtml.Append("  <a cnode=" + cnode + "   class='dropdown-toggle' href='default.aspx?treeid=" + pRow["id"].ToString() + "&tabid=" + _tabid + @"&types=" + pRow["types"] + @"&node=" + HttpUtility.UrlEncode(pRow["pagename"].ToString()) + @"' >  ▶ " + HttpUtility.HtmlEncode(pRow["pagename"].ToString()) + "");
                         strHtml.Append("<span class='caret p_arrow'></span>");
                     }
                     else
                     {
-                        strHtml.Append("    <a cnode=" + cnode + "  href='default.aspx?treeid=" + pRow["id"].ToString() + "&tabid=" + _tabid + @"&types=" + pRow["types"] + @"&node=" + pRow["pagename"] + @"' >  ▶ " + pRow["pagename"].ToString() + "");
+                        strHtml.Append("    <a cnode=" + cnode + "  href='default.aspx?treeid=" + pRow["id"].ToString() + "&tabid=" + _tabid + @"&types=" + pRow["types"] + @"&node=" + HttpUtility.UrlEncode(pRow["pagename"].ToString()) + @"' >  ▶ " + HttpUtility.HtmlEncode(pRow["pagename"].ToString()) + "");
                     }
                     strHtml.Append("</a>");
 
@@ -337,12 +337,12 @@ namespace Zalvatro.Web.Modules
 
                     if (count > 0)
                     {
-                        strTree.Append("  <a cnode=" + cnode + "   class='dropdown-toggle' href='default.aspx?treeid=" + cRow["id"].ToString() + "&tabid=" + _tabid + @"&types=" + cRow["types"] + @"&node=" + cRow["pagename"] + @"' >  ▶ " + cRow["pagename"].ToString() + "");
+                        strTree.Append("  <a cnode=" + cnode + "   class='dropdown-toggle' href='default.aspx?treeid=" + cRow["id"].ToString() + "&tabid=" + _tabid + @"&types=" + cRow["types"] + @"&node=" + HttpUtility.UrlEncode(cRow["pagename"].ToString()) + @"' >  ▶ " + HttpUtility.HtmlEncode(cRow["pagename"].ToString()) + "");
                         strTree.Append("<span class='caret p_arrow'></span>");
                     }
                     else
                     {
-                        strTree.Append("   <a cnode=" + cnode + "  href='default.aspx?treeid=" + cRow["id"].ToString() + "&tabid=" + _tabid + @"&types=" + cRow["types"] + @"&node=" + cRow["pagename"] + @"' >  ▶ " + cRow["pagename"].ToString() + "");
+                        strTree.Append("   <a cnode=" + cnode + "  href='default.aspx?treeid=" + cRow["id"].ToString() + "&tabid=" + _tabid + @"&types=" + cRow["types"] + @"&node=" + HttpUtility.UrlEncode(cRow["pagename"].ToString()) + @"' >  ▶ " + HttpUtility.HtmlEncode(cRow["pagename"].ToString()) + "");
                     }
                     strTree.Append("</a>");
 
@@ -386,7 +386,7 @@ namespace Zalvatro.Web.Modules
                 lbl_currentpath.Text += "<li><a href=default.aspx?tabid=" + _tabid + ">" + dw.Tables[0].Rows[0]["tabname"] + "</a></li>";
                 if (dw.Tables[1].Rows.Count > 0)
                 {
-                    lbl_currentpath.Text += "<li>" + dw.Tables[1].Rows[0]["pagename"] + "</li> ";
+                    lbl_currentpath.Text += "<li>" + HttpUtility.HtmlEncode(dw.Tables[1].Rows[0]["pagename"].ToString()) + "</li> ";
                 }
             }
             else
@@ -401,14 +401,14 @@ namespace Zalvatro.Web.Modules
 
                 }
 
-                string path = DBHelper.Instance.ExeScalar(" select path from portal_pages where id=" + Request.QueryString["treeid"]).ToString();
+                string path = string.Concat(DBHelper.Instance.ExeScalar(" select path from portal_pages where id=" + Request.QueryString["treeid"]));
                 path = path.Replace(".", ",");
                 string treepath = "-1" + path + "-1";
                 string currentpath = "";
                 DataSet dsd = DBHelper.Instance.ExeDataSet(" select id,pagename,types,tabid  from portal_pages where id in (" + treepath + ") order by id asc ");
                 foreach (DataRow pr in dsd.Tables[0].Rows)
                 {
-                    currentpath += " <li><a href="+this.Page.ResolveUrl(url) + "?treeid="+pr["id"].ToString()+"&types="+pr["types"].ToString()+"&tabid="+pr["tabid"]+">" + pr["pagename"] + "</a> </li>  ";
+                    currentpath += " <li><a href="+this.Page.ResolveUrl(url) + "?treeid="+pr["id"].ToString()+"&types="+pr["types"].ToString()+"&tabid="+pr["tabid"]+">" + HttpUtility.HtmlEncode(pr["pagename"].ToString()) + "</a> </li>  ";
                 }
                 lbl_currentpath.Text += currentpath;
 
