@@ -8,8 +8,8 @@ namespace Portal.BLL
     {
         private static string Cache_Announce_Category = "cache_announce_category_";
         private static string Cache_Announce_List = "cache_announce_list_";
-        private static string cacheKey = "";
-        private static string sql = "";
+        [System.ThreadStatic] private static string cacheKey;
+        [System.ThreadStatic] private static string sql;
 
         public static void AnnounceCategoryInsert(int moduleid, string categoryname, int docorder)
         {
