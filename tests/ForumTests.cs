@@ -259,11 +259,19 @@ namespace Portal.Tests
         }
 
         [Fact]
-        public void OnlyTheBoardMasterTopsATopic()
+        public void OnlyTheBoardMasterTopsATopicAndOnlyItOrTheSenderLocksOrDeletesIt()
         {
             int topic = Topic("t" + name, member);
+            int others = Topic("o" + name, master);
+            Db.Scalar("update portal_forums_post set islock = 1 where id = @p0", topic);
             using (var site = As("e"))
             {
+                var op = "portal/Forums_op.aspx?id=" + others + "&smallid=" + board + "&senderid=" + master + "&op=";
+                site.PostBack(op + "lock", Site.Fields("btn_lock", "锁定"));
+                site.PostBack(op + "del", Site.Fields("btn_del", "删除"));
+                Assert.Equal(1, Count("portal_forums_post", "id = @p0 and islock = 0", others));
+                site.PostBack("portal/Forums_details.aspx?id=" + topic + "&smallid=" + board, Site.Fields(M + "txt_quickreply", "quick", M + "btn_reply", "主题已经锁定"));
+                Assert.Equal(0, Count("portal_forums_reply", "postid = @p0", topic));
                 site.PostBack("portal/Forums_op.aspx?op=top&id=" + topic + "&smallid=" + board, Site.Fields("ddl_posttype", "3", "btn_top", "确定"));
                 site.PostBack("portal/Forums_newspost.aspx?smallid=" + board, Site.Fields(M + "ddl_topictype", "3", M + "txt_title", "n" + name, M + "he_contents", "c", M + "btnSend", "发布话题"));
             }

@@ -134,6 +134,11 @@ R.replyuid=users_users.uid
                 Helper.Result(this, "请先登录");
                 return;
             }
+            if (!btn_reply.Enabled)
+            {
+                Helper.Result(this, "主题已经锁定");
+                return;
+            }
             int uid = UserHelper.GetUserId;
             string uname = UserHelper.GetUserName;
 

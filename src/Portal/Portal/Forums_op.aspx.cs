@@ -77,11 +77,21 @@ namespace Portal.Portal
 
         protected void btn_del_Click(object sender, EventArgs e)
         {
+            if (!isboard && DBHelper.Instance.ExeScalar(" select id from portal_forums_post where id=" + id + " and senderid=" + UserHelper.GetUserId) == null)
+            {
+                Helper.Result(this, "无权操作");
+                return;
+            }
             ForumsHelper.Forums_DelPost(id, smallid, senderid);
         }
 
         protected void btn_lock_Click(object sender, EventArgs e)
         {
+            if (!isboard && DBHelper.Instance.ExeScalar(" select id from portal_forums_post where id=" + id + " and senderid=" + UserHelper.GetUserId) == null)
+            {
+                Helper.Result(this, "无权操作");
+                return;
+            }
             ForumsHelper.Forums_LockPost(id);
         }
 
