@@ -112,7 +112,7 @@ namespace Portal.Modules
             count = int.Parse(DBHelper.Instance.ExeScalar(" select count(*)  from (" + sql + ") as C").ToString());
             sql = Zalvatro.Web.Helper.PrepareSql(sql, currentpage, int.Parse(hf_pagesize.Value), ref count);
             DataSet dsp = DBHelper.Instance.ExeDataSet(sql);
-            lbl_pagesize.Text =Zalvatro.Web.Helper.Pagination(count, int.Parse(hf_pagesize.Value), currentpage, "?treeid=" + treeid + "&types=" + Request.QueryString["types"] + "&node=" + HttpUtility.UrlEncode(Request.QueryString["node"]) + "&tabid=" + Request.QueryString["tabid"] + "&");
+            lbl_pagesize.Text =Zalvatro.Web.Helper.Pagination(count, int.Parse(hf_pagesize.Value), currentpage, "?treeid=" + treeid + "&types=" + HttpUtility.UrlEncode(Request.QueryString["types"]) + "&node=" + HttpUtility.UrlEncode(Request.QueryString["node"]) + "&tabid=" + Request.QueryString["tabid"] + "&");
 
             dl_photo.DataSource = dsp;
             dl_photo.DataBind();
