@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -361,8 +363,26 @@ namespace Portal.Tests
             }
         }
 
+        /// <summary>Reads the code off the security-code image, as a guest does: the one code that draws the same picture.</summary>
+        private static string CodeOf(byte[] png)
+        {
+            for (int code = 1000; code < 10000; code++)
+                using (var image = new Bitmap(60, 22))
+                using (var g = Graphics.FromImage(image))
+                using (var font = new Font(FontFamily.GenericSansSerif, 12, FontStyle.Bold))
+                using (var ms = new MemoryStream())
+                {
+                    g.Clear(Color.White);
+                    g.DrawString(code.ToString(), font, Brushes.DarkBlue, 6, 2);
+                    image.Save(ms, ImageFormat.Png);
+                    if (ms.ToArray().SequenceEqual(png))
+                        return code.ToString();
+                }
+            return null;
+        }
+
         [Fact]
-        public void WithTheSecurityCodeOnAWrongCodeIsRefusedAndTheImageKeepsItsCodeOnTheServer()
+        public void WithTheSecurityCodeOnOnlyTheCodeOfTheImageLetsAMessageIn()
         {
             int cat = Row("portal_messagecat", "catname", "类" + name);
             using (var admin = As("a", "Administrators"))
@@ -371,15 +391,16 @@ namespace Portal.Tests
                 admin.PostBack("portal/MessageConfig.aspx", Site.Fields("PItemsControl2$usesecuritycode", "on", "PItemsControl2$btn_save", "保存"));
                 var page = guest.Page("portal/WriteMessage.aspx");
                 Assert.Contains("<img src=\"yzm.ashx\"", page);
-                for (int i = 0; i < 2; i++)
+                var image = guest.Get("portal/yzm.ashx");
+                Assert.Equal("image/png", image.Content.Headers.ContentType.MediaType);
+                Assert.DoesNotContain("yzmcode", image.Headers.ToString());
+                var code = CodeOf(image.Content.ReadAsByteArrayAsync().Result);
+                foreach (var typed in new[] { code + "0", code })
                 {
-                    var posted = guest.PostBack("portal/WriteMessage.aspx", Site.Fields(M + "lytype", cat.ToString(), M + "title", i + name,
-                        M + "content_2", "text", M + "VerifyCode", "0", M + "Button1", "提交留言"), page);
-                    Assert.Contains("验证码错误", Text(posted));
-                    Assert.Equal(0, Db.Scalar("select count(*) from portal_messages where title = @p0", i + name));
-                    var image = guest.Get("portal/yzm.ashx");
-                    Assert.Equal("image/png", image.Content.Headers.ContentType.MediaType);
-                    Assert.DoesNotContain("yzmcode", image.Headers.ToString());
+                    var posted = guest.PostBack("portal/WriteMessage.aspx", Site.Fields(M + "lytype", cat.ToString(), M + "title", typed + name,
+                        M + "content_2", "text", M + "VerifyCode", typed, M + "Button1", "提交留言"), page);
+                    Assert.Contains(typed == code ? "留言发布成功" : "验证码错误", Text(posted));
+                    Assert.Equal(typed == code ? 1 : 0, Db.Scalar("select count(*) from portal_messages where title = @p0", typed + name));
                 }
             }
         }

@@ -75,9 +75,15 @@ namespace Portal.Portal
         }
 
 
+        // 版主或发帖者本人才能删除、锁定主题
+        private bool MayEditTopic()
+        {
+            return isboard || DBHelper.Instance.ExeScalar(" select id from portal_forums_post where id=" + id + " and senderid=" + UserHelper.GetUserId) != null;
+        }
+
         protected void btn_del_Click(object sender, EventArgs e)
         {
-            if (!isboard && DBHelper.Instance.ExeScalar(" select id from portal_forums_post where id=" + id + " and senderid=" + UserHelper.GetUserId) == null)
+            if (!MayEditTopic())
             {
                 Helper.Result(this, "无权操作");
                 return;
@@ -87,7 +93,7 @@ namespace Portal.Portal
 
         protected void btn_lock_Click(object sender, EventArgs e)
         {
-            if (!isboard && DBHelper.Instance.ExeScalar(" select id from portal_forums_post where id=" + id + " and senderid=" + UserHelper.GetUserId) == null)
+            if (!MayEditTopic())
             {
                 Helper.Result(this, "无权操作");
                 return;
