@@ -31,12 +31,12 @@ namespace Vote.Admin
 
         protected void lb_delete_Click(object sender, EventArgs e)
         {
-            string str = base.Request["hf_ids"];
-            if (!IsIdList(str))
+            string ids = base.Request["hf_ids"];
+            if (!IsIdList(ids))
             {
                 return;
             }
-            this.sql = " delete from users_dept where id in (" + str + ")";
+            this.sql = " delete from users_dept where id in (" + ids + ")";
             DBHelper.Instance.ExeNonquery(this.sql);
             base.Response.Redirect(base.Request.Url.PathAndQuery);
         }
@@ -44,15 +44,15 @@ namespace Vote.Admin
         protected void lb_update_order_Click(object sender, EventArgs e)
         {
             this.sql = "";
-            string str = "";
-            string str2 = "";
+            string idText = "";
+            string orderText = "";
             foreach (GridViewRow row in this.GridView1.Rows)
             {
-                str = ((HiddenField) row.FindControl("hf_id")).Value;
-                str2 = ((TextBox) row.FindControl("txt_orderid")).Text;
+                idText = ((HiddenField) row.FindControl("hf_id")).Value;
+                orderText = ((TextBox) row.FindControl("txt_orderid")).Text;
                 int id;
                 int order;
-                if (!int.TryParse(str, out id) || !int.TryParse(str2, out order))
+                if (!int.TryParse(idText, out id) || !int.TryParse(orderText, out order))
                 {
                     continue;
                 }

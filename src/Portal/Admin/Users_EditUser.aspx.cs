@@ -34,8 +34,8 @@ namespace Vote.Admin
 
         protected void add_Click(object sender, EventArgs e)
         {
-            int num = UsersHelper.AddUser(this.username.Text, this.password.Text, this.txt_displayname.Text, this.office.Text, this.fax.Text, this.tel.Text, this.email.Text, this.txt_department.Text, this.image_small.Text, this.ddl_sex.SelectedItem.Value, this.txt_title.Text, this.txt_staffcode.Text, this.txt_intro.Text);
-            if (num > 0)
+            int newUid = UsersHelper.AddUser(this.username.Text, this.password.Text, this.txt_displayname.Text, this.office.Text, this.fax.Text, this.tel.Text, this.email.Text, this.txt_department.Text, this.image_small.Text, this.ddl_sex.SelectedItem.Value, this.txt_title.Text, this.txt_staffcode.Text, this.txt_intro.Text);
+            if (newUid > 0)
             {
                 Helper.ResultRefresh(this, "添加成功");
             }

@@ -22,62 +22,62 @@ namespace Vote.Admin
 
         protected void btn_addbatch_Click(object sender, EventArgs e)
         {
-            int num;
-            string str = "";
-            string s = "";
-            string str3 = "";
-            string str4 = "";
-            string str5 = "";
-            string str6 = "";
-            string str7 = "";
-            string str8 = "";
-            for (num = 1; num < this.Table1.Rows.Count; num++)
+            int row;
+            string userName = "";
+            string password = "";
+            string displayName = "";
+            string department = "";
+            string email = "";
+            string tel = "";
+            string staffCode = "";
+            string sql = "";
+            for (row = 1; row < this.Table1.Rows.Count; row++)
             {
-                str = ((TextBox) this.Table1.Rows[num].Cells[0].Controls[0]).Text;
-                s = ((TextBox) this.Table1.Rows[num].Cells[1].Controls[0]).Text;
-                if ((str + s) != "")
+                userName = ((TextBox) this.Table1.Rows[row].Cells[0].Controls[0]).Text;
+                password = ((TextBox) this.Table1.Rows[row].Cells[1].Controls[0]).Text;
+                if ((userName + password) != "")
                 {
-                    if ((str == "") || (s == ""))
+                    if ((userName == "") || (password == ""))
                     {
                         Helper.Result(this, "登录名或者密码无法为空");
                         return;
                     }
                 }
             }
-            for (num = 1; num < this.Table1.Rows.Count; num++)
+            for (row = 1; row < this.Table1.Rows.Count; row++)
             {
-                str = ((TextBox) this.Table1.Rows[num].Cells[0].Controls[0]).Text;
-                s = ((TextBox) this.Table1.Rows[num].Cells[1].Controls[0]).Text;
-                str3 = ((TextBox) this.Table1.Rows[num].Cells[2].Controls[0]).Text;
-                str4 = ((TextBox) this.Table1.Rows[num].Cells[3].Controls[0]).Text;
-                str5 = ((TextBox) this.Table1.Rows[num].Cells[4].Controls[0]).Text;
-                str6 = ((TextBox) this.Table1.Rows[num].Cells[5].Controls[0]).Text;
-                str7 = ((TextBox) this.Table1.Rows[num].Cells[6].Controls[0]).Text;
-                if ((str + s) != "")
+                userName = ((TextBox) this.Table1.Rows[row].Cells[0].Controls[0]).Text;
+                password = ((TextBox) this.Table1.Rows[row].Cells[1].Controls[0]).Text;
+                displayName = ((TextBox) this.Table1.Rows[row].Cells[2].Controls[0]).Text;
+                department = ((TextBox) this.Table1.Rows[row].Cells[3].Controls[0]).Text;
+                email = ((TextBox) this.Table1.Rows[row].Cells[4].Controls[0]).Text;
+                tel = ((TextBox) this.Table1.Rows[row].Cells[5].Controls[0]).Text;
+                staffCode = ((TextBox) this.Table1.Rows[row].Cells[6].Controls[0]).Text;
+                if ((userName + password) != "")
                 {
-                    s = Helper.Encrypt(s);
-                    str8 = str8 + " if(not exists(select * from users_users where username='" + EscapeSql(str) + @"' ))
+                    password = Helper.Encrypt(password);
+                    sql = sql + " if(not exists(select * from users_users where username='" + EscapeSql(userName) + @"' ))
                                begin  insert into users_users(username,password,displayname,tel,email,Department, staffcode, avtor,createdate,lastlogin)
-                               values(N'" + EscapeSql(str) + "','" + EscapeSql(s) + "','" + EscapeSql(str3) + "','" + EscapeSql(str6) + "','" + EscapeSql(str5) + "', '" + EscapeSql(str4) + "', '" + EscapeSql(str7) + "','images/avtor.jpg', getdate(), getdate()); end  ";
+                               values(N'" + EscapeSql(userName) + "','" + EscapeSql(password) + "','" + EscapeSql(displayName) + "','" + EscapeSql(tel) + "','" + EscapeSql(email) + "', '" + EscapeSql(department) + "', '" + EscapeSql(staffCode) + "','images/avtor.jpg', getdate(), getdate()); end  ";
                 }
             }
-            if (str8 != "")
+            if (sql != "")
             {
-                DBHelper.Instance.ExeNonquery(str8);
+                DBHelper.Instance.ExeNonquery(sql);
                 Helper.Result(this, "操作成功", "Users_Lists.aspx");
             }
         }
 
         protected void btn_del_Click(object sender, EventArgs e)
         {
-            string str = "";
-            string str2 = base.Request["hf_ids"];
-            if (str2 != "" && IsIdList(str2))
+            string sql = "";
+            string ids = base.Request["hf_ids"];
+            if (ids != "" && IsIdList(ids))
             {
-                str = str + " delete from users_users   where uid in (" + str2 + ")  ";
-                if (str != "")
+                sql = sql + " delete from users_users   where uid in (" + ids + ")  ";
+                if (sql != "")
                 {
-                    DBHelper.Instance.ExeNonquery(str);
+                    DBHelper.Instance.ExeNonquery(sql);
                     this.GridView1.DataBind();
                     Helper.Result(this, "操作成功");
                 }

@@ -57,15 +57,15 @@ namespace Vote.Admin
                 this.InitListBox();
                 try
                 {
-                    int num = 0;
+                    int index = 0;
                     foreach (ListItem item in this.lb_lists.Items)
                     {
                         if (item.Value == this.key)
                         {
-                            this.lb_lists.SelectedIndex = num;
+                            this.lb_lists.SelectedIndex = index;
                             break;
                         }
-                        num++;
+                        index++;
                     }
                 }
                 catch
