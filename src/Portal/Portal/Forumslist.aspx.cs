@@ -65,7 +65,7 @@ namespace Zalvatro.Web.Portal
 
         public void Bind(int smallid, int bigid)
         {
-            DataSet Pearray = new DataSet();
+            DataSet posts = new DataSet();
             if (Request.QueryString["field"] != null)
             {
                 string fld = Request.QueryString["field"];
@@ -74,19 +74,19 @@ namespace Zalvatro.Web.Portal
                 {
                     fld = fld.Substring(0, 18);
                 }
-                Pearray = ForumsHelper.GetPostList(smallid, bigid, fld, ascdesc);
+                posts = ForumsHelper.GetPostList(smallid, bigid, fld, ascdesc);
             }
             else
             {
-                Pearray = ForumsHelper.GetPostList(smallid, bigid);
+                posts = ForumsHelper.GetPostList(smallid, bigid);
             }
-            rpt_toplists3.DataSource = Pearray.Tables[0];
+            rpt_toplists3.DataSource = posts.Tables[0];
             rpt_toplists3.DataBind();
-            rpt_toplists2.DataSource = Pearray.Tables[1];
+            rpt_toplists2.DataSource = posts.Tables[1];
             rpt_toplists2.DataBind();
-            rpt_toplists1.DataSource = Pearray.Tables[2];
+            rpt_toplists1.DataSource = posts.Tables[2];
             rpt_toplists1.DataBind();
-            Helper.PagedList(cp, rpt_list, Pearray.Tables[3].DefaultView);
+            Helper.PagedList(cp, rpt_list, posts.Tables[3].DefaultView);
         }
 
         protected void rpt_lists_ItemDataBound(object sender, System.Web.UI.WebControls.RepeaterItemEventArgs e)
