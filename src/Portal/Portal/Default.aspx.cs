@@ -38,12 +38,12 @@ namespace Portal.Portal
 
             }
 
-            DataView cols = TabHelper.GetModulesByTabId(tabId);
+            DataView modules = TabHelper.GetModulesByTabId(tabId);
 
-            if (cols.Count > 0)
+            if (modules.Count > 0)
             {
                 //每条记录都是一个模块，模块是要加载加用户控件
-                foreach (DataRowView drv in cols)
+                foreach (DataRowView drv in modules)
                 {
                     try
                     {

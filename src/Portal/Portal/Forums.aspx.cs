@@ -45,8 +45,8 @@ namespace Zalvatro.Web.Portal
         public void BindBigMenu()
         {
  
-            DataView dt = ForumsHelper.GetBigMenuById(bigid);
-            rpt_bigmenu.DataSource = dt;
+            DataView bigMenus = ForumsHelper.GetBigMenuById(bigid);
+            rpt_bigmenu.DataSource = bigMenus;
             rpt_bigmenu.DataBind();
         }
         /// <summary>
