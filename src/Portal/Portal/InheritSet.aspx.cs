@@ -24,8 +24,8 @@ namespace Portal.Portal
             hf_menuid.Value = Request.QueryString["roletype"];
             if (!Page.IsPostBack)
             {
-                string iner = DBHelper.Instance.ExeScalar(" select inherit from portal_pages where id=" + int.Parse(Request.QueryString["tabid"])).ToString();
-                if (iner == "1")
+                string inherit = DBHelper.Instance.ExeScalar(" select inherit from portal_pages where id=" + int.Parse(Request.QueryString["tabid"])).ToString();
+                if (inherit == "1")
                 {
                     CheckBox1.Checked = true;
                 }
@@ -38,8 +38,8 @@ namespace Portal.Portal
 
         protected void Button1_Click(object sender, EventArgs e)
         {
-            string flag = CheckBox1.Checked == true ? "1" : "0";
-            string sql = " update portal_pages set  inherit=" + flag + " where id=" + int.Parse(Request.QueryString["tabid"]);
+            string inherit = CheckBox1.Checked == true ? "1" : "0";
+            string sql = " update portal_pages set  inherit=" + inherit + " where id=" + int.Parse(Request.QueryString["tabid"]);
             DBHelper.Instance.ExeNonquery(sql);
         }
     }

@@ -50,9 +50,9 @@ namespace Portal.Portal
 
         public void UpdateBtn_Click(object sender, System.EventArgs e)
         {
-            string sflag = showhand.Checked == true ? "1" : "0";
+            string showhandValue = showhand.Checked == true ? "1" : "0";
 
-            string mysql = " update portal_modules set modulename='" + modulename.Text.Replace("'", "''") + "',width=" + int.Parse(width.Text) + ", height=" + int.Parse(height.Text) + ", cssclass='" + cssclass.Text.Replace("'", "''") + "', showhand=" + sflag + ", css='" + css.Text.Replace("'", "''") + "' where moduleid=" + int.Parse(Request.QueryString["mid"]);
+            string mysql = " update portal_modules set modulename='" + modulename.Text.Replace("'", "''") + "',width=" + int.Parse(width.Text) + ", height=" + int.Parse(height.Text) + ", cssclass='" + cssclass.Text.Replace("'", "''") + "', showhand=" + showhandValue + ", css='" + css.Text.Replace("'", "''") + "' where moduleid=" + int.Parse(Request.QueryString["mid"]);
 
             DBHelper.Instance.ExeNonquery(mysql);
             Helper.Refresh();
