@@ -9,37 +9,37 @@ public class WeatherHelper
       string path = System.Web.HttpContext.Current.Server.MapPath("~/app_data/weather.txt");
       DateTime now = System.DateTime.Now;
       DateTime writetime = System.DateTime.Now;
-      bool exit = false;
+      bool exists = false;
       if (System.IO.File.Exists(path))
       {
           writetime = System.IO.File.GetLastWriteTime(path);
-          exit = true;
+          exists = true;
       }
       else
       {
-          exit = false;
+          exists = false;
           File.Create(path).Close();
       }
-      if (now.Subtract(writetime).TotalMinutes > 120 || !exit || new FileInfo(path).Length == 0)
+      if (now.Subtract(writetime).TotalMinutes > 120 || !exists || new FileInfo(path).Length == 0)
       {
-          if (WeatherHelper.GetWeather())
+          if (WeatherHelper.DownloadWeather())
           {
 
-              WeatherHelper.GetWeather();
+              WeatherHelper.DownloadWeather();
           }
          
       }
       return File.ReadAllText(path);
     }
 
-    public static bool  GetWeather()
+    public static bool  DownloadWeather()
     {
         try
         {
             string path = System.Web.HttpContext.Current.Server.MapPath("~/app_data/weather.txt");
             DataTable dt = Helper.ReadConfigXml("~/app_data/weather.xml");
             string url = Helper.ReadConfigValue(dt, "url").ToString();
-            string resten = "";
+            string responseText = "";
             System.Net.WebRequest request = System.Net.WebRequest.Create(url);
             request.Credentials = System.Net.CredentialCache.DefaultCredentials;
             using (System.Net.HttpWebResponse response
@@ -48,12 +48,12 @@ public class WeatherHelper
                 System.IO.Stream dataStream = response.GetResponseStream();
                 System.IO.StreamReader reader
                     = new System.IO.StreamReader(dataStream);
-                resten = reader.ReadToEnd();
+                responseText = reader.ReadToEnd();
                 reader.Close();
                 dataStream.Close();
                 response.Close();
             }
-            File.WriteAllText(path, resten);
+            File.WriteAllText(path, responseText);
             return true;
         }
         catch {
