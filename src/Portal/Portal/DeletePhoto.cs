@@ -116,24 +116,24 @@ namespace Portal.Portal
 
             string sqlstr = "";
 
-            bool f = false;
-            string ids = "";
+            bool haschecked = false;
+            string id = "";
             string groupid = "";
             for (int i = 0; i < GridView1.Rows.Count; i++)
             {
                 if (((CheckBox)GridView1.Rows[i].FindControl("CheckBox1")).Checked == true)
                 {
-                    f = true;
-                    ids = ((CheckBox)GridView1.Rows[i].FindControl("CheckBox1")).Text ;
+                    haschecked = true;
+                    id = ((CheckBox)GridView1.Rows[i].FindControl("CheckBox1")).Text ;
                     groupid = ((Label)GridView1.Rows[i].FindControl("lbl_group")).Text;
                     break;
 
                 }       
             }
 
-            if (f)
+            if (haschecked)
             {
-                sqlstr = " update portal_photoes set istop=0 where groupid=" + int.Parse(groupid) + "; update portal_photoes set istop=1 where itemid=" + int.Parse(ids);
+                sqlstr = " update portal_photoes set istop=0 where groupid=" + int.Parse(groupid) + "; update portal_photoes set istop=1 where itemid=" + int.Parse(id);
 
                 DBHelper.Instance.ExeNonquery(sqlstr);
                 Helper.ResultRefresh(this, "更新成功");

@@ -25,19 +25,19 @@ namespace Portal.Portal
         protected void Page_Load(object sender, EventArgs e)
         {
         }
-        public string auditstatus(object i, object sb)
+        public string auditstatus(object status, object process)
         {
-            if (sb.ToString() == "1")
+            if (process.ToString() == "1")
             {
-                if ((i ).ToString() == "1") return "<font color=green>同意</font>";
-                if ((i).ToString() == "-1") return "<font color=red>拒绝</font>";
-                if ((i).ToString() == "0") return "<font color=black>处理中</font>";
+                if (status.ToString() == "1") return "<font color=green>同意</font>";
+                if (status.ToString() == "-1") return "<font color=red>拒绝</font>";
+                if (status.ToString() == "0") return "<font color=black>处理中</font>";
             }
             return "--";
         }
         protected void Button1_Click(object sender, EventArgs e)
         {
-            string s = ((Button)sender).CommandArgument.ToString ();
+            string isfull = ((Button)sender).CommandArgument;
             string hf_ids= Request["hf_ids"];
             if (hf_ids.StartsWith(","))
             {
@@ -50,7 +50,7 @@ namespace Portal.Portal
 
             if (hf_ids == "" || !IsIdList(hf_ids)) return;
 
-            string sql = " update survery_lists set isfull=" + s + " where id in(" + hf_ids + ")";
+            string sql = " update survery_lists set isfull=" + isfull + " where id in(" + hf_ids + ")";
             DBHelper.Instance.ExeNonquery(sql);
 
         }

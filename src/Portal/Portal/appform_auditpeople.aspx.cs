@@ -29,9 +29,9 @@ namespace Portal.Portal
         {
             string users = txt_auditpeople.Text.Replace(",", ";").Replace ("，",";").Replace ("；",";");
             string voteTitle = (DBHelper.Instance.ExeScalar(" update survery_lists set process=1 where id=" + itemid +";  select title from survery_defineactive where treeid=" + treeid)).ToString();
-            string[] arru = users.Split(';');
+            string[] userNames = users.Split(';');
 
-            foreach (string username in arru)
+            foreach (string username in userNames)
             {
                 if (username != "")
                 {

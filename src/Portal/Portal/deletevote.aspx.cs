@@ -21,10 +21,10 @@ namespace Portal.Portal
             string treeid = Request.QueryString["treeid"];
             string id = Request.QueryString["id"];
             DataSet ds = DBHelper.Instance.ExeDataSet (" select needaudit, ispublic from portal_pages where id=" + int.Parse(treeid));
-            bool isowner = ds.Tables[0].Rows[0]["needaudit"].ToString() == "1" ? true : false;
+            bool needaudit = ds.Tables[0].Rows[0]["needaudit"].ToString() == "1" ? true : false;
             bool ispublic = ds.Tables[0].Rows[0]["ispublic"].ToString() == "1" ? true : false;
             string sql ="";
-            if (isowner)
+            if (needaudit)
             {
                 if (PortalHelper.ispoweruser)
                 {

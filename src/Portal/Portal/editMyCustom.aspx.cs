@@ -51,15 +51,15 @@ namespace Portal.Portal
 
         protected void GridView1_RowUpdating(object sender, GridViewUpdateEventArgs e)
         {
-            string t = ((TextBox)(GridView1.Rows[e.RowIndex].Cells[2].Controls[0])).Text;
-            if (t.ToLower().StartsWith("http://") || t.ToLower().StartsWith("https://"))
+            string url = ((TextBox)(GridView1.Rows[e.RowIndex].Cells[2].Controls[0])).Text;
+            if (url.ToLower().StartsWith("http://") || url.ToLower().StartsWith("https://"))
             {
             }
             else
             {
-                t = "http://" + t;
+                url = "http://" + url;
             }
-            lbl_t.Text = t;
+            lbl_t.Text = url;
         }
     }
 }

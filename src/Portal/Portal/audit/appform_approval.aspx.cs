@@ -83,7 +83,7 @@ namespace Portal.Portal.audit
             DBHelper.Instance.ExeNonquery(sql);
             LogHelper.InsertLog(itemid, treeid, UserHelper.GetUserName, UserHelper.GetUserName + "审批" + itemText + "了该申请,留言为：" + notes, "审批" + itemText, uid.ToString (), hf_appuid.Value);
 
-            if (((Button)sender).CommandArgument.ToString() == "finished")
+            if (((Button)sender).CommandArgument == "finished")
             {
                 isfinished = true;
             }
