@@ -36,8 +36,8 @@ namespace Portal.Portal
         protected void Page_Load(object sender, EventArgs e)
         {
 
-            string ss=WeatherHelper.getWeather();
-           this.Page.RegisterClientScriptBlock("data", "<script> var jsData=" + ss + "</script>");
+            string weather=WeatherHelper.getWeather();
+           this.Page.RegisterClientScriptBlock("data", "<script> var jsData=" + weather + "</script>");
         }
     }
 }
