@@ -37,7 +37,7 @@ namespace Portal.BLL
             {
                 sql = " select * from Portal_Announcementscat where moduleid=" + moduleid + " and uid=" + uid + " order by orderid asc, catid asc  ";
             }
-            return (Helper.GetCache(cacheKey, sql) as DataSet);
+            return Helper.GetCache(cacheKey, sql);
         }
 
         public static DataView GetAnnounceByItemId(int catid, int itemId, int uid)
@@ -65,7 +65,7 @@ namespace Portal.BLL
             {
                 sql = "select   itemid,moduleid,uid,createdate,title,intro,releasedepartment,username,istop,tabid  from v_Announcements where catid=" + catid + " and uid=" + uid + " order by istop desc, itemid desc";
             }
-            return (Helper.GetCache(cacheKey, sql) as DataSet);
+            return Helper.GetCache(cacheKey, sql);
         }
 
         public static void InsertAnnounce(int moduleid, int uid, string createdate, string title, string intro, string detail, string releasedepartment, string username, string istop, int catid)

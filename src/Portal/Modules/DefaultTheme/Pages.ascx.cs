@@ -283,7 +283,7 @@ namespace Zalvatro.Web.Modules
                     }
                     strHtml.Append("</a>");
 
-                    strHtml.Append(GetTreeNode((string)pRow["id"].ToString(), dtOrg));
+                    strHtml.Append(GetTreeNode(pRow["id"].ToString(), dtOrg));
                     strHtml.Append("</li>");
                 }
             }
@@ -346,7 +346,7 @@ namespace Zalvatro.Web.Modules
                     }
                     strTree.Append("</a>");
 
-                    strTree.Append(GetTreeNode((string)cRow["id"].ToString(), dtNode));
+                    strTree.Append(GetTreeNode(cRow["id"].ToString(), dtNode));
                     strTree.Append("</li>");
                 }
                 strTree.Append("</ul>");
@@ -361,7 +361,7 @@ namespace Zalvatro.Web.Modules
         public DataTable BuildTree(int tabid)
         {
             string sql = "  select id, pagename,parentid,orderid, types from portal_pages where tabid=" + tabid + " order by orderid asc     ";
-            DataSet ds = Helper.GetCache("portal_pages_"+tabid,sql) as DataSet;
+            DataSet ds = Helper.GetCache("portal_pages_"+tabid,sql);
             if (ds != null)
             {
                 return ds.Tables[0];
