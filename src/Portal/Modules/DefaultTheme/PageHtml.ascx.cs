@@ -26,8 +26,7 @@ namespace Portal.Modules
                 lbl_title.Text = dr["title"].ToString();
                 
                 LiteralControl lb_edit = new LiteralControl();
-                string url = @"<a href='#' onclick=""ShowIframeNoScroll('"+this.Page.ResolveUrl("~/portal/pagecontents.aspx?id=" + dr["id"].ToString()) + @"&tabid="+HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(Request.QueryString["tabid"])) + @"&treeid="+HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(Request.QueryString["treeid"]))+@"',850,610,'编辑HTML文本控件'); return false;""   > <img class=m_edit src="+this.Page.ResolveUrl("~/images/edit.png")+"></a>";
-                lb_edit.Text = url;
+                lb_edit.Text = @"<a href='#' onclick=""ShowIframeNoScroll('"+this.Page.ResolveUrl("~/portal/pagecontents.aspx?id=" + dr["id"].ToString()) + @"&tabid="+HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(Request.QueryString["tabid"])) + @"&treeid="+HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(Request.QueryString["treeid"]))+@"',850,610,'编辑HTML文本控件'); return false;""   > <img class=m_edit src="+this.Page.ResolveUrl("~/images/edit.png")+"></a>";
                 lb_edit.Visible = false;
                 if(PortalHelper.iseditmode)
                 {

@@ -375,11 +375,10 @@ namespace Zalvatro.Web.Modules
         {
             lbl_currentpath.Text = "";
 
-            string tabid = _tabid;
             string sql = "";
             if (string.IsNullOrEmpty(Request.QueryString["treeid"]))
             {
-                sql = " select tabname from portal_tabs where tabid=" + tabid + " ";
+                sql = " select tabname from portal_tabs where tabid=" + _tabid + " ";
                 sql += " select top 1 id,types, pagename from  portal_pages where tabid=" + _tabid + " and parentid=0 ";
                 DataSet dw = DBHelper.Instance.ExeDataSet(sql);
                 lbl_currentpath.Text = " <li><a href=../>首页</a></li> ";
@@ -391,7 +390,7 @@ namespace Zalvatro.Web.Modules
             }
             else
             {
-                sql = " select tabname from portal_tabs where tabid=" + tabid + " ";
+                sql = " select tabname from portal_tabs where tabid=" + _tabid + " ";
                 sql += " select top 1 id,types, pagename from  portal_pages where tabid=" + _tabid + " and parentid=0 ";
                 DataSet ds = DBHelper.Instance.ExeDataSet(sql);
                 lbl_currentpath.Text = " <li><a href=../>首页</a></li> ";
