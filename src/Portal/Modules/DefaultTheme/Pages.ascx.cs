@@ -380,12 +380,12 @@ namespace Zalvatro.Web.Modules
             {
                 sql = " select tabname from portal_tabs where tabid=" + _tabid + " ";
                 sql += " select top 1 id,types, pagename from  portal_pages where tabid=" + _tabid + " and parentid=0 ";
-                DataSet dw = DBHelper.Instance.ExeDataSet(sql);
+                DataSet ds = DBHelper.Instance.ExeDataSet(sql);
                 lbl_currentpath.Text = " <li><a href=../>首页</a></li> ";
-                lbl_currentpath.Text += "<li><a href=default.aspx?tabid=" + _tabid + ">" + dw.Tables[0].Rows[0]["tabname"] + "</a></li>";
-                if (dw.Tables[1].Rows.Count > 0)
+                lbl_currentpath.Text += "<li><a href=default.aspx?tabid=" + _tabid + ">" + ds.Tables[0].Rows[0]["tabname"] + "</a></li>";
+                if (ds.Tables[1].Rows.Count > 0)
                 {
-                    lbl_currentpath.Text += "<li>" + HttpUtility.HtmlEncode(dw.Tables[1].Rows[0]["pagename"].ToString()) + "</li> ";
+                    lbl_currentpath.Text += "<li>" + HttpUtility.HtmlEncode(ds.Tables[1].Rows[0]["pagename"].ToString()) + "</li> ";
                 }
             }
             else
