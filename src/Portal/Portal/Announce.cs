@@ -36,7 +36,7 @@ namespace Portal.Portal
         protected void Page_Load(object sender, EventArgs e)
         {
 
-            string weather=WeatherHelper.getWeather();
+            string weather=WeatherHelper.GetWeather();
            this.Page.RegisterClientScriptBlock("data", "<script> var jsData=" + weather + "</script>");
         }
     }

@@ -4,7 +4,7 @@ using System.IO;
 
 public class WeatherHelper
 {
-    public static string getWeather()
+    public static string GetWeather()
     {
       string path = System.Web.HttpContext.Current.Server.MapPath("~/app_data/weather.txt");
       DateTime now = System.DateTime.Now;
