@@ -270,10 +270,9 @@ namespace Portal.Controllers
 
             //Barometer 
 
-            string strState = GetBarometerStateImage(MeetingModel.Meeting.MeetingOverAllScore.GetValueOrDefault());
-            string strImage = "https://portal.example/images/option_1/" + strState + ".png";
-            ViewBag.StatesNumber = strState;
-            ViewBag.BarImage = strImage;
+            string state = GetBarometerStateImage(MeetingModel.Meeting.MeetingOverAllScore.GetValueOrDefault());
+            ViewBag.StatesNumber = state;
+            ViewBag.BarImage = "https://portal.example/images/option_1/" + state + ".png";
 
             if (!string.IsNullOrEmpty(MeetingModel.Meeting?.formId))
             {
@@ -490,8 +489,7 @@ namespace Portal.Controllers
                 }).ToList();
 
 
-            var bi = q;
-            var meetingUsersqeury = bi.Join(db.MeetingUsers, meeting => meeting.Id, meetingUser => meetingUser.MeetingId, (meeting, meetingUser) => new
+            var meetingUsersqeury = q.Join(db.MeetingUsers, meeting => meeting.Id, meetingUser => meetingUser.MeetingId, (meeting, meetingUser) => new
             {
                 MeetingTitle = meeting.Subject,
                 MeetingID = meeting.Id,
@@ -593,8 +591,7 @@ namespace Portal.Controllers
         private ExcelPackage BuildGenericExcel<T>(ExcelPackage package, IEnumerable<T> query,
                       string ReportName, List<string> gridCols = null) where T : class
             {
-                    var xxx = package.Workbook;
-                    var ss = xxx.Worksheets.Add(ReportName);
+                    var worksheet = package.Workbook.Worksheets.Add(ReportName);
                     int columnIndex = 1;
                     if (gridCols != null && gridCols.Count > 0)
                         {
@@ -607,10 +604,10 @@ namespace Portal.Controllers
 
                         foreach (var propertyInfo in props)
                             {
-                            ss.Cells[1, columnIndex].Value = propertyInfo.Name;
+                            worksheet.Cells[1, columnIndex].Value = propertyInfo.Name;
 
                             if (propertyInfo.PropertyType == typeof(DateTime) || propertyInfo.PropertyType == typeof(DateTime?))
-                                ss.Column(columnIndex).Style.Numberformat.Format = "mm-dd-yyyy";
+                                worksheet.Column(columnIndex).Style.Numberformat.Format = "mm-dd-yyyy";
 
                             dt.Columns.Add(propertyInfo.Name);
                             columnIndex++;
@@ -629,28 +626,28 @@ namespace Portal.Controllers
                             dt.Rows.Add(values);
                             }
 
-                        ss.Cells[2, 1].LoadFromDataTable(dt, false);
+                        worksheet.Cells[2, 1].LoadFromDataTable(dt, false);
 
                         }
                     else
                         {
                         PropertyInfo[] prop = typeof(T).GetProperties();
-                        foreach (var i in prop)
+                        foreach (var property in prop)
                             {
-                            if (i.CanRead)
-                                ss.Cells[1, columnIndex].Value = i.Name;
+                            if (property.CanRead)
+                                worksheet.Cells[1, columnIndex].Value = property.Name;
 
-                            if (i.PropertyType == typeof(DateTime) || i.PropertyType == typeof(DateTime?))
-                                ss.Column(columnIndex).Style.Numberformat.Format = "mm-dd-yyyy";
+                            if (property.PropertyType == typeof(DateTime) || property.PropertyType == typeof(DateTime?))
+                                worksheet.Column(columnIndex).Style.Numberformat.Format = "mm-dd-yyyy";
 
 
                             columnIndex++;
                             }
 
-                        ss.Cells[2, 1].LoadFromCollection<T>(query);
+                        worksheet.Cells[2, 1].LoadFromCollection<T>(query);
                         }
 
-                    FormatExcelFile(ss);
+                    FormatExcelFile(worksheet);
 
                     return package;
             }
