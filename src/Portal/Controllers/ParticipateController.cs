@@ -121,7 +121,7 @@ namespace Portal.Controllers
                 recurringFrequancy = meeting.RecurringFrequancy,
                 maximum_attendance_Count = db.MeetingUsers.Where(c=> c.MeetingId == meeting.Id).Count(),
                 efMeeting = GetPercentage((db.MeetingUsers.Where(c =>c.EffectiveMeetingAnswer== "Yes" && c.MeetingId == meeting.Id).Count()), db.MeetingUsers.Where(c => c.MeetingId == meeting.Id).Count()),
-                completed_Count = GetPercentage(Convert.ToInt32(db.MeetingUsers.Where(c=> c.SubmitDate != null && c.MeetingId == meeting.Id).Count()), db.MeetingUsers.Where(c => c.MeetingId == meeting.Id).Count()),
+                completed_Count = GetPercentage(db.MeetingUsers.Where(c=> c.SubmitDate != null && c.MeetingId == meeting.Id).Count(), db.MeetingUsers.Where(c => c.MeetingId == meeting.Id).Count()),
                 onTime =GetPercentage((db.MeetingUsers.Where(c => c.IsMeetingStartOnTimeAnswer=="Yes" && c.MeetingId == meeting.Id).Count()), db.MeetingUsers.Where(c => c.MeetingId == meeting.Id).Count()),
                 MeetingOverAllScore = meeting.MeetingOverAllScore,
                 ParticipateMeetingCount = meeting.Id
@@ -138,7 +138,7 @@ namespace Portal.Controllers
         private string GetPercentage(int factor, int count)
         {
             count = count == 0 ? 1 : count;
-            decimal division = (decimal)factor / (decimal)count;
+            decimal division = (decimal)factor / count;
             return $"{Math.Round(division * 100, 0)}%";
         }
 
