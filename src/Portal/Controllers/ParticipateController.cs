@@ -145,32 +145,30 @@ namespace Portal.Controllers
         private ExcelPackage BuildGenericExcel<T>(ExcelPackage package, IEnumerable<T> query, string ReportName, List<string> gridCols = null)
             where T : class
         {
-            List<T> dataList = new List<T>();
             var fileInfo = new System.IO.FileInfo(Server.MapPath("~/Content/" + ReportName.Replace(" ", "") + ".xlsx"));
-            ExcelWorkbook workBook = package.Workbook;
             ExcelWorksheet worksheet = package.Workbook.Worksheets.Add(ReportName);
-            var TotalCol = 1;
+            var columnIndex = 1;
             if (gridCols != null && gridCols.Count > 0)
             {
                 var Cols = typeof(T).GetProperties().Where(o => o.CanRead && gridCols.Contains(o.Name)).OrderBy(o => gridCols.IndexOf(o.Name)).ToArray();
                 var dataTable = new System.Data.DataTable(typeof(T).Name);
                 foreach (var col in Cols)
                 {
-                    worksheet.Cells[1, TotalCol].Value = col.Name;
+                    worksheet.Cells[1, columnIndex].Value = col.Name;
                     if (col.PropertyType == typeof(DateTime) || col.PropertyType == typeof(DateTime?))
-                        worksheet.Column(TotalCol).Style.Numberformat.Format = "mm-dd-yyyy HH:mm";
+                        worksheet.Column(columnIndex).Style.Numberformat.Format = "mm-dd-yyyy HH:mm";
                     dataTable.Columns.Add(col.Name);
-                    TotalCol++;
+                    columnIndex++;
                 }
 
-                foreach (var attribute in query.ToList())
+                foreach (var item in query.ToList())
                 {
-                    Object[] obj = new Object[Cols.Length];
+                    Object[] values = new Object[Cols.Length];
                     for (int i = 0; i < Cols.Length; i++)
                     {
-                        obj[i] = Cols[i].GetValue(attribute, null);
+                        values[i] = Cols[i].GetValue(item, null);
                     }
-                    dataTable.Rows.Add(obj);
+                    dataTable.Rows.Add(values);
                 }
                 worksheet.Cells[2, 1].LoadFromDataTable(dataTable, false);
             }
@@ -181,11 +179,11 @@ namespace Portal.Controllers
                 foreach (var col in cols_prop)
                 {
                     if (col.CanRead)
-                        worksheet.Cells[1, TotalCol].Value = col.Name;
+                        worksheet.Cells[1, columnIndex].Value = col.Name;
 
                     if (col.PropertyType == typeof(DateTime) || col.PropertyType == typeof(DateTime?))
-                        worksheet.Column(TotalCol).Style.Numberformat.Format = "mm-dd-yyyy HH:mm";
-                    TotalCol++;
+                        worksheet.Column(columnIndex).Style.Numberformat.Format = "mm-dd-yyyy HH:mm";
+                    columnIndex++;
                 }
                 worksheet.Cells[2, 1].LoadFromCollection(query);
             }
