@@ -37,11 +37,7 @@ namespace Portal.Controllers.API
 
             var wc = new WordCloud.WordCloud(600, 450, true, Color.Black, 32, 2);
 
-            var theWords = Keys;
-            var theFrequencies = Values;
-
-            var theImage = wc.Draw(theWords, theFrequencies);
-            return theImage;
+            return wc.Draw(Keys, Values);
         }
         Random rnd = new Random();
 
@@ -166,8 +162,7 @@ namespace Portal.Controllers.API
         {
             System.Drawing.ImageConverter converter = new System.Drawing.ImageConverter();
 
-            Image img = (Image)converter.ConvertFrom(byteArrayIn);
-            return img;
+            return (Image)converter.ConvertFrom(byteArrayIn);
         }
         private FontFamily LoadCustomFont()
         {
@@ -181,9 +176,7 @@ namespace Portal.Controllers.API
             customFont.AddFontFile(fontPath);
 
             // return the first custom font found
-            var family = customFont.Families.FirstOrDefault();
-
-            return family;
+            return customFont.Families.FirstOrDefault();
         }
     }
 }
