@@ -129,16 +129,16 @@ namespace Portal.Controllers.API
 
         public Dictionary<string, int> DecodeString(string values)
         {
-            var Json = new Dictionary<string, int>();
+            var frequencies = new Dictionary<string, int>();
             string[] freq = values.Split(';');
             foreach (var emoji in freq)
             {
                 var entry = emoji.Split('-');
-                Json.Add(entry[0] + " ", int.Parse(entry[1]));
+                frequencies.Add(entry[0] + " ", int.Parse(entry[1]));
             }
 
-            Json = Json.OrderByDescending(c => c.Value).ToDictionary(c => c.Key, x => x.Value);
-            return Json;
+            frequencies = frequencies.OrderByDescending(c => c.Value).ToDictionary(c => c.Key, x => x.Value);
+            return frequencies;
         }
 
         public string parseEmoji(string value)
@@ -153,8 +153,8 @@ namespace Portal.Controllers.API
                               "😟  Overwhelmed"
                              };
 
-            var x = emoji.FirstOrDefault(c => c.Contains(value));
-            return x != null ? x : "";
+            var match = emoji.FirstOrDefault(c => c.Contains(value));
+            return match != null ? match : "";
         }
 
 

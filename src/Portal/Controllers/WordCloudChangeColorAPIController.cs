@@ -118,20 +118,20 @@ namespace Portal.Controllers.API
 
         public List<ImageObj> DecodeString(string values)
         {
-            var GetList = new List<ImageObj>();
+            var words = new List<ImageObj>();
             string[] freq = values.Split(';');
             foreach (var emoji in freq)
             {
-                var d = new ImageObj();
+                var word = new ImageObj();
                 var entry = emoji.Split('-');
-                d.key = entry[0] + " ";
-                d.Value = int.Parse(entry[1]);
-                d.Color = entry[2];
-                GetList.Add(d);
+                word.key = entry[0] + " ";
+                word.Value = int.Parse(entry[1]);
+                word.Color = entry[2];
+                words.Add(word);
 
             }
           
-            return GetList;
+            return words;
         }
 
         public string parseEmoji(string value)
@@ -146,8 +146,8 @@ namespace Portal.Controllers.API
                               "😟  Overwhelmed"
                              };
 
-            var x = emoji.FirstOrDefault(c => c.Contains(value));
-            return x != null ? x : "";
+            var match = emoji.FirstOrDefault(c => c.Contains(value));
+            return match != null ? match : "";
         }
 
 
