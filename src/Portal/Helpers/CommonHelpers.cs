@@ -25,14 +25,14 @@ namespace Portal.Helpers
 
     }
 
-    public class GridResult<IEntity, IResult>
+    public class GridResult<TEntity, TResult>
     {
         public long PageIndex { get; set; }
         public long TotalRowCount { get; set; }
         public long TotalPages { get; set; }
-        public ICollection<IResult> GridData { get; set; }
+        public ICollection<TResult> GridData { get; set; }
         protected GridResult() { }
-        public GridResult(IQueryable<IEntity> q, EntitySC sc, Func<IEntity, IResult> selector)
+        public GridResult(IQueryable<TEntity> q, EntitySC sc, Func<TEntity, TResult> selector)
         {
             if (sc.RowsPerPage > 0)
             {
