@@ -15,7 +15,7 @@ namespace Portal.Areas.Auth.ViewModels
 	{
         public User GetNewUser()
         {
-            User newUser = new User
+            return new User
             {
                 Id = Guid.NewGuid().ToString(),
                 FirstName = FirstName,
@@ -26,12 +26,10 @@ namespace Portal.Areas.Auth.ViewModels
                 IsActive = IsActive,
                 TwoFactorEnabled = EnableTwoFactorAuthentication
             };
-
-            return newUser;
         }
         public User GetUser()
         {
-            User user = new User
+            return new User
             {
                 Id = Id.ToString(),
                 FirstName = FirstName,
@@ -43,8 +41,6 @@ namespace Portal.Areas.Auth.ViewModels
                 IsActive = IsActive,
                 TwoFactorEnabled = EnableTwoFactorAuthentication
             };
-
-            return user;
         }
         private Microsoft.AspNet.Identity.UserManager<User> UserManager { get; } = new Microsoft.AspNet.Identity.UserManager<User>(new Microsoft.AspNet.Identity.EntityFramework.UserStore<User>(new ApplicationDbContext()));
 

@@ -32,9 +32,7 @@ namespace Portal.Helpers
 
         public static string PageClass(this HtmlHelper html)
         {
-            string currentAction = (string)html.ViewContext.RouteData.Values["action"];
-
-            return currentAction;
+            return (string)html.ViewContext.RouteData.Values["action"];
         }
 
         public static bool IsShow(this HtmlHelper html, string[] SubNavs)
