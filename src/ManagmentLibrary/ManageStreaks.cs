@@ -66,9 +66,7 @@ namespace Portal.Models
 
         private  Streak GetLast(int particpateId ,streaksType type)
         {
-            var streakFirst = _unitOfWork.DoWork.List(expression: c => c.ParticipateId == particpateId && c.TypeId == ((int)type)).OrderByDescending(c => c.StreakDate).FirstOrDefault();
-
-            return streakFirst;
+            return _unitOfWork.DoWork.List(expression: c => c.ParticipateId == particpateId && c.TypeId == ((int)type)).OrderByDescending(c => c.StreakDate).FirstOrDefault();
         }
     }
 }

@@ -110,9 +110,7 @@ namespace Portal.Models
         {
             var choices = participates.Select(c => new Choice { label = c.Name, @ref = Guid.NewGuid().ToString() }).ToList();
 
-            var Json = Newtonsoft.Json.JsonConvert.SerializeObject(choices);
-
-            return Json;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(choices);
         }
         public List<Field> GetFormFields(List<Participate> participates)
         {
@@ -234,9 +232,7 @@ namespace Portal.Models
             request.AddHeader("Cookie", "__cfduid=<CFDUID_COOKIE>; device_view=full");
             IRestResponse response = client.Execute(request);
 
-            var incomingForm = Newtonsoft.Json.JsonConvert.DeserializeObject<Portal.Models.Typeform.IncomingForm>(response.Content);
-
-            return incomingForm;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<Portal.Models.Typeform.IncomingForm>(response.Content);
         }
 
         public static void DeleteTypeForm(string formId)

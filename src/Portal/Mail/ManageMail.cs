@@ -181,11 +181,9 @@ namespace Portal.Models
         private string GetTimeZone(string Query, string oldTimezone)
         {
             var timeZonePattern = @"\((.*?)\)";
-            string query = Query;
-            MatchCollection subjectMatchCollection = System.Text.RegularExpressions.Regex.Matches(query, timeZonePattern);
+            MatchCollection subjectMatchCollection = System.Text.RegularExpressions.Regex.Matches(Query, timeZonePattern);
             var timezone = subjectMatchCollection.Count >= 2 ? subjectMatchCollection[subjectMatchCollection.Count - 2].Value : oldTimezone;
-            var timezoneId = timezone.Replace("(", "").Replace(")", "");
-            return timezoneId;
+            return timezone.Replace("(", "").Replace(")", "");
         }
 
         public void Send(Meeting meeting, List<Participate> Participates)

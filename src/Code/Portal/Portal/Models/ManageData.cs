@@ -20,13 +20,12 @@ namespace Portal.Models
         {
             var Organizer = RegisterParticipate(InvitiationObject.Organizer.FirstOrDefault());
             var Meeting = RegisterMeeting(InvitiationObject, Organizer);
-            int MeetingId = Meeting.Id;
             RegisterParticipateToMeeting(Organizer, Meeting.Id, true);
 
             foreach (var Addr in InvitiationObject.EmailReception)
             {
                 var Participate = RegisterParticipate(Addr);
-                RegisterParticipateToMeeting(Participate, MeetingId);
+                RegisterParticipateToMeeting(Participate, Meeting.Id);
             }
         }
 
@@ -114,26 +113,22 @@ namespace Portal.Models
 
         public IEnumerable<global::Models.Meeting> GetEndedMeeting()
         {
-            var meeting = _unitOfWork.DoWork.List(filter: c => c.EndDate.Value < DateTime.Now);
-            return meeting;
+            return _unitOfWork.DoWork.List(filter: c => c.EndDate.Value < DateTime.Now);
         }
         public IEnumerable<global::Models.Meeting> GetEndedMeetingWithoutServay()
         {
-            var meeting = _unitOfWork.DoWork.List(filter: c => c.EndDate.Value < DateTime.Now && string.IsNullOrEmpty(c.formId));
-            return meeting;
+            return _unitOfWork.DoWork.List(filter: c => c.EndDate.Value < DateTime.Now && string.IsNullOrEmpty(c.formId));
         }
         public List<global::Models.Participate> GetParticipatesByMeetingId(int Id)
         {
-            var participates = _ParticipateMeetingunitOfWork.DoWork.List(filter: c => c.MeetingId == Id)
+            return _ParticipateMeetingunitOfWork.DoWork.List(filter: c => c.MeetingId == Id)
                 .Select(c => c.Participate).ToList();
-            return participates;
         }
         public List<global::Models.Participate> GetParticipatesByFormId(string formId)
         {
             var Meeting = _unitOfWork.DoWork.FirstOrDefault(c => c.formId == formId);
-            var participates = _ParticipateMeetingunitOfWork.DoWork.List(filter: c => c.MeetingId == Meeting.Id)
+            return _ParticipateMeetingunitOfWork.DoWork.List(filter: c => c.MeetingId == Meeting.Id)
                 .Select(c => c.Participate).ToList();
-            return participates;
         }
         public bool isUserSubmitServay(string formId, string Email)
         {
@@ -193,8 +188,7 @@ namespace Portal.Models
         }
         public global::Models.Meeting GetMeeting(int Id)
         {
-            var Meeting = _unitOfWork.DoWork.Find(Id);
-            return Meeting;
+            return _unitOfWork.DoWork.Find(Id);
         }
 
         public CampaginTotalResult GetFinalReportData(string formId)
