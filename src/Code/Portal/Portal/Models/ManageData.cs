@@ -163,13 +163,13 @@ namespace Portal.Models
         private void ReCalculateOverallMeetingScores(string formId)
         {
             var RegisteredMeetingForm = _unitOfWork.DoWork.FirstOrDefault(c => c.formId.Equals(formId));
-            var participate =
+            var submitted =
                 _ParticipateMeetingunitOfWork.DoWork.List(
                     c => c.MeetingId == RegisteredMeetingForm.Id && c.SubmitDate != null);
-            var SubmitedAttendees = participate.Count();
-            var sumOfRating = participate.Sum(c => c.MeetingRating).Value;
+            var SubmitedAttendees = submitted.Count();
+            var sumOfRating = submitted.Sum(c => c.MeetingRating).Value;
             decimal Rating = Math.Round((sumOfRating / (decimal)SubmitedAttendees), 1);
-            decimal Scores = (participate.Sum(c => c.MeetingScore) / SubmitedAttendees).Value;
+            decimal Scores = (submitted.Sum(c => c.MeetingScore) / SubmitedAttendees).Value;
             RegisteredMeetingForm.MeetingOverAllScore = Scores;
             RegisteredMeetingForm.MeetingOverAllRating = Rating;
             _unitOfWork.DoWork.Edit(RegisteredMeetingForm);
@@ -195,15 +195,15 @@ namespace Portal.Models
         {
             CampaginTotalResult Result = new CampaginTotalResult();
             Result.Meeting = _unitOfWork.DoWork.FirstOrDefault(c => c.formId == formId);
-            var SubmittedList = _ParticipateMeetingunitOfWork.DoWork.List(c => c.MeetingId == Result.Meeting.Id);
+            var meetingUsers = _ParticipateMeetingunitOfWork.DoWork.List(c => c.MeetingId == Result.Meeting.Id);
 
-            int submittedcount = SubmittedList.Where(c => c.SubmitDate.HasValue).Count();
+            int submittedcount = meetingUsers.Where(c => c.SubmitDate.HasValue).Count();
             Result.SubmittedParticpant = submittedcount;
             Result.MeetingCompletion =
-                Math.Round((decimal)submittedcount * 100 / (decimal)SubmittedList.Count(), 2);
-            Result.IsAllSubmitted = SubmittedList.Count() == submittedcount;
-            Result.TotalParticpant = SubmittedList.Select(c => c.Participate).ToList();
-            Result.TotalParticipates = SubmittedList.Count();
+                Math.Round((decimal)submittedcount * 100 / (decimal)meetingUsers.Count(), 2);
+            Result.IsAllSubmitted = meetingUsers.Count() == submittedcount;
+            Result.TotalParticpant = meetingUsers.Select(c => c.Participate).ToList();
+            Result.TotalParticipates = meetingUsers.Count();
             Result.ScoresParticpant =
                 _ParticipateMeetingunitOfWork.DoWork.List(c => c.MeetingId == Result.Meeting.Id).ToList();
             return Result;
@@ -224,26 +224,26 @@ namespace Portal.Models
         }
         public void GetUnSubmittedParticpants(int meetingId)
         {
-            var SubmittedList = _ParticipateMeetingunitOfWork.DoWork
+            var unsubmitted = _ParticipateMeetingunitOfWork.DoWork
                 .List(c => c.SubmitDate == null && c.MeetingId == meetingId).Select(c => c.Participate).ToList();
         }
 
         public static string GetSettingValue(string setting)
         {
-            Setting CredentialSettingFirstValue;
+            Setting found;
             using (var context = new Entity("Entity"))
-                CredentialSettingFirstValue = context.Settings.FirstOrDefault(c => c.Name == setting);
+                found = context.Settings.FirstOrDefault(c => c.Name == setting);
             GC.Collect();
-            return CredentialSettingFirstValue.Value;
+            return found.Value;
         }
 
         public static List<Setting> GetSetting()
         {
-            List<Setting> Setting;
+            List<Setting> settings;
             using (var context = new Entity("Entity"))
-                Setting = context.Settings.ToList();
+                settings = context.Settings.ToList();
             GC.Collect();
-            return Setting;
+            return settings;
         }
     }
 }
