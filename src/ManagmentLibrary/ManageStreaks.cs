@@ -47,7 +47,7 @@ namespace Portal.Models
 
         private void AddStreak(MeetingUser meetingParticpate, streaksType type,int Value)
         {
-            var streakRecognitation = new Streak
+            var streak = new Streak
             {
                 Description = type.ToString(),
                 isActive = true,
@@ -59,7 +59,7 @@ namespace Portal.Models
             };
 
 
-            _unitOfWork.DoWork.Add(streakRecognitation);
+            _unitOfWork.DoWork.Add(streak);
             _unitOfWork.SaveResult();
 
         }

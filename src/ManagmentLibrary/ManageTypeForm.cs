@@ -76,15 +76,15 @@ namespace Portal.Models
             request.AddParameter("application/json", TYPEFORM_JSON, ParameterType.RequestBody);
             IRestResponse response = client.Execute(request);
 
-            var incomingForm = Newtonsoft.Json.JsonConvert.DeserializeObject<Portal.Models.TypeFormModelResult>(response.Content);
+            var createdForm = Newtonsoft.Json.JsonConvert.DeserializeObject<Portal.Models.TypeFormModelResult>(response.Content);
 
 
-            Meeting.SurvayLink = incomingForm._links.display;
-            Meeting.formId = incomingForm.id;
+            Meeting.SurvayLink = createdForm._links.display;
+            Meeting.formId = createdForm.id;
             _unitOfWork.DoWork.Edit(Meeting);
             _unitOfWork.SaveResult();
 
-            return incomingForm;
+            return createdForm;
         }
         public void BuildWebHook(string formId)
         {
