@@ -72,8 +72,8 @@ namespace Portal.Models
 
 
                             MimeEntity body = message.BodyParts.FirstOrDefault(c => c.ContentType.MimeType == "text/calendar");
-                            var htmlPart = body as TextPart;
-                            var calendar = Calendar.Load(htmlPart.Text);
+                            var calendarPart = body as TextPart;
+                            var calendar = Calendar.Load(calendarPart.Text);
                             var iCalEvent = calendar.Events.FirstOrDefault();
 
                             invitation.StartDate = iCalEvent.Start.Value;
@@ -91,12 +91,12 @@ namespace Portal.Models
                             if (calendar.ProductId.Contains("Google Calendar"))
                             {
                                 invitation.TimeZone = GetTimeZone(message.Subject, invitation.TimeZone);
-                                dynamic myObject = ExtractDateFromString(message.Subject);
+                                dynamic subjectDates = ExtractDateFromString(message.Subject);
 
-                                if (myObject != null)
+                                if (subjectDates != null)
                                 {
-                                    invitation.StartDate = myObject.StartDate;
-                                    invitation.EndDate = myObject.EndDate;
+                                    invitation.StartDate = subjectDates.StartDate;
+                                    invitation.EndDate = subjectDates.EndDate;
                                 }
                             }
 
@@ -155,13 +155,13 @@ namespace Portal.Models
             return invitations;
         }
 
-        private dynamic ExtractDateFromString(string test)
+        private dynamic ExtractDateFromString(string text)
         {
             Regex re  = new Regex(@"\b(?<datetime>(((\d{1,2}[\/\-\.]\d{1,2}[\/\-\.]\d{2}(\d{2})?)|(\d{1,2}\s+(Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec)[a-zA-Z]*,?\s+\d{2}\d{2}?)|((Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec)[a-zA-Z]*\s+\d{1,2},?\s+\d{2}\d{2}?)|(\d{4}\-\d{1,2}-\d{1,2}))([T\s]?\d{1,2}:\d{1,2}(:\d{1,2}(\.\d+)?)?(([AP]M)|([\+\-][12]?\d:\d{1,2})|Z)?)?)|(\d{1,2}:\d{1,2}(:\d{1,2}(\.\d+)?)?(([AP]M)|([\+\-][12]?\d:\d{1,2})|Z)?))\b",
                 RegexOptions.IgnoreCase);
 
 
-            MatchCollection matches = re.Matches(test);
+            MatchCollection matches = re.Matches(text);
             if (matches.Count < 2)
                 return null;
             var startDate = DateTime.Parse(matches[0].Value);
