@@ -130,7 +130,7 @@ namespace Portal.Models
         }
         public static decimal StretchOverallWrapUpAvarageComplationRate(DateTime? dateFrom = null, DateTime? dateto = null)
         {
-            decimal OpenRate = 0;
+            decimal completionRate = 0;
 
             using (ApplicationDbContext context = new ApplicationDbContext())
             {
@@ -139,13 +139,13 @@ namespace Portal.Models
                             (COUNT(submitdate)/ CAST( nullif( COUNT(meetingusers.id), 0)as decimal )))*100, 0)
                             FROM meetingusers inner join [dbo].[Meeting] on meetingusers.meetingid= [dbo].[Meeting].Id " + dateFilterQuery+" ";
 
-                OpenRate = context.Database.SqlQuery<decimal>(selectQuery, DateParameters(dateFrom, dateto)).FirstOrDefault();
+                completionRate = context.Database.SqlQuery<decimal>(selectQuery, DateParameters(dateFrom, dateto)).FirstOrDefault();
             }
-            return OpenRate;
+            return completionRate;
         }
         public static decimal StretchAvarageNumberofMeetingParticpant(DateTime? dateFrom = null, DateTime? dateto = null)
         {
-            decimal OpenRate = 0;
+            decimal average = 0;
 
             using (ApplicationDbContext context = new ApplicationDbContext())
             {
@@ -153,9 +153,9 @@ namespace Portal.Models
                 var selectQuery = @"select  isnull(convert(Decimal(16,2), count(meetingusers.id)/ CAST( nullif(count( DISTINCT meeting.id), 0) as decimal )), 0) from meetingusers 
                 inner join [dbo].[Meeting] on meetingusers.meetingid= [dbo].[Meeting].Id  " + dateFilterQuery+ " ";
 
-                OpenRate = context.Database.SqlQuery<decimal>(selectQuery, DateParameters(dateFrom, dateto)).FirstOrDefault();
+                average = context.Database.SqlQuery<decimal>(selectQuery, DateParameters(dateFrom, dateto)).FirstOrDefault();
             }
-            return OpenRate;
+            return average;
         }
     }
 }
