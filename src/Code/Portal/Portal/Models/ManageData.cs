@@ -200,7 +200,7 @@ namespace Portal.Models
             int submittedcount = meetingUsers.Where(c => c.SubmitDate.HasValue).Count();
             Result.SubmittedParticpant = submittedcount;
             Result.MeetingCompletion =
-                Math.Round((decimal)submittedcount * 100 / (decimal)meetingUsers.Count(), 2);
+                Math.Round((decimal)submittedcount * 100 / meetingUsers.Count(), 2);
             Result.IsAllSubmitted = meetingUsers.Count() == submittedcount;
             Result.TotalParticpant = meetingUsers.Select(c => c.Participate).ToList();
             Result.TotalParticipates = meetingUsers.Count();
