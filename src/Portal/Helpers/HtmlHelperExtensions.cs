@@ -6,7 +6,7 @@ using System.Web.Mvc.Html;
 
 namespace Portal.Helpers
 {
-    public static class HMTLHelperExtensions
+    public static class HtmlHelperExtensions
     {
         public static string IsSelected(this HtmlHelper html, string controller = null, string action = null, string cssClass = null, string area = null)
         {
