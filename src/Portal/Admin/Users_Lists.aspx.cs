@@ -105,11 +105,9 @@ namespace Vote.Admin
 
         public void GenerateTable(int numrows, int numcells, HtmlTable tb)
         {
-            int num = 0;
             for (int i = 0; i < numrows; i++)
             {
                 HtmlTableRow row = new HtmlTableRow();
-                num++;
                 for (int j = 0; j < numcells; j++)
                 {
                     HtmlTableCell cell = new HtmlTableCell();
